@@ -1386,7 +1386,7 @@ namespace Dalrilin
 			else
 			{
 				int l=t.Length;
-				for(i=0; i<n-1; i++)
+				for(i=0; i<n; i++)
 				{
 					string cell=this[i, SortedColumn].ToString().ToUpper();
 					if(l<cell.Length)

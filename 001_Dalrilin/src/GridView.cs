@@ -395,6 +395,8 @@ SelectionChangeEvent(this, new RowEventArg(this.SelectedData()));
 protected override void OnDataSourceChanged(System.EventArgs e)
 {
 base.OnDataSourceChanged(e);
+if (this.DataSource == null)
+return;
 if (this.DataSource.GetType().ToString() == "System.Data.DataView") {
 //bugfix CurrentRow Change in Multiselect condition
 this.dataView = (DataView)this.DataSource;
@@ -434,7 +436,7 @@ this.UnSelect(r);
 }
 } else {
 int patlen = pat.Length;
-for (; r < max - 1; r++) {
+for (; r < max; r++) {
 string comp = this[r, SortedColumn].ToString().ToUpper();
 // Descending compares only the first pattern-length characters so that longer values with the same
 // prefix match.
