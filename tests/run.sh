@@ -8,4 +8,4 @@ dotnet build Nexo2PSS.slnx -nologo -v q
 bash stubs/start.sh
 export LANG=pl_PL.UTF-8 MONO_IOMAP=all
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
-xvfb-run -a mono "$runner" tests/Nexo2PSS.Tests/bin/Debug/net48/Nexo2PSS.Tests.dll -noshadow "$@"
+timeout 1500 xvfb-run -a mono "$runner" tests/Nexo2PSS.Tests/bin/Debug/net48/Nexo2PSS.Tests.dll -noshadow "$@"

@@ -49,11 +49,11 @@ namespace Dalrilin
 		}
 	public bool Editable
 	{get{ return _editable;}
-		set {_editable=value;}
+		set {_editable=value; mDate.Enabled=value;}
 	}
 	public bool Visible
 	{get{ return _visible;}
-		set {_visible=value;}
+		set {_visible=value; mDate.Visible=value;}
 	}
 	}
 }

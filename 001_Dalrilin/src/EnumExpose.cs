@@ -65,12 +65,12 @@ namespace Dalrilin
 	public bool Editable
 	{
 	get{ return _editable;}
-	set {_editable=value;}
+	set {_editable=value; mEnum.Enabled=value;}
 	}
 	public bool Visible
 	{
 	get{ return _visible;}
-	set {_visible=value;}
+	set {_visible=value; mEnum.Visible=value;}
 	}
 	}
 }

@@ -111,14 +111,14 @@ namespace Dalrilin
 			Button b = new Button();
 			b.DialogResult = DialogResult.OK;
 			b.Location = new System.Drawing.Point(20, 3);
-			b.Size = new System.Drawing.Size(80, 20);
+			b.Size = new System.Drawing.Size(80, 24);
 			b.Text = "Zatwierdź";
 			p.Controls.Add(b);
 
 			b = new Button();
 			b.DialogResult = DialogResult.Cancel;
 			b.Location = new System.Drawing.Point(300, 3);
-			b.Size = new System.Drawing.Size(80, 20);
+			b.Size = new System.Drawing.Size(80, 24);
 			b.Text = "Zamknij";
 			p.Controls.Add(b);
 
@@ -288,14 +288,14 @@ namespace Dalrilin
 				base.Create(y, Name, Caption);
 
 				num1 = new TextBox();
-				num1.Location = new System.Drawing.Point(170, y);
+				num1.Location = new System.Drawing.Point(170, 3);
 				num1.Size = new System.Drawing.Size(60, 20);
 				num1.TextChanged += new System.EventHandler(num_TextChanged);
 				num1.TabIndex = tabnr++;
 				num1.TabStop = true;
 
 				num2 = new TextBox();
-				num2.Location = new System.Drawing.Point(240, y);
+				num2.Location = new System.Drawing.Point(240, 3);
 				num2.Size = new System.Drawing.Size(60, 20);
 				num2.Visible = false;
 				num2.TextChanged += new System.EventHandler(num_TextChanged);
@@ -391,7 +391,6 @@ namespace Dalrilin
 				base.Create(y, Name, Caption);
 
 				combo = new ComboBox();
-				combo.Dock = DockStyle.Left;
 				combo.Location = new System.Drawing.Point(170, 3);
 				combo.Size = new System.Drawing.Size(100, 20);
 
@@ -445,14 +444,12 @@ namespace Dalrilin
 				base.Create(y, Name, Caption);
 				
 				date1 = new DateTimePicker();
-				date1.Dock = DockStyle.Left;
 				date1.Format = DateTimePickerFormat.Custom;
 				date1.Location = new System.Drawing.Point(170, 3);
 				date1.Size = new System.Drawing.Size(100, 20);
 				date1.Visible = false;
 
 				date2 = new DateTimePicker();
-				date2.Dock = DockStyle.Left;
 				date2.Format = DateTimePickerFormat.Custom;
 				date2.Location = new System.Drawing.Point(280, 3);
 				date2.Size = new System.Drawing.Size(100, 20);
@@ -546,8 +543,8 @@ namespace Dalrilin
 						st = st.AddMonths(1-st.Month);
 						en = st.AddYears(1);
 						break;
-					case 7: st = date2.Value;
-						en = date1.Value;
+					case 7: st = date1.Value;
+						en = date2.Value.AddDays(1);
 						break;
 				}
 

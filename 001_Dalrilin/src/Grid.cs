@@ -226,7 +226,7 @@ namespace Dalrilin
 		
 			dataView=new DataView();
 			dataView.Table=new DataTable(TableName);
-			TableStyle.MappingName=TableName;
+			if(TableStyle!=null) TableStyle.MappingName=TableName;
 
 			foreach(Column r in Connection.Columns)
 				dataView.Table.Columns.Add(r.Name, r.Type);
@@ -554,7 +554,9 @@ namespace Dalrilin
 			TableStyle.SelectionBackColor=Color.FromArgb(12, 7, 169);
 			TableStyle.SelectionForeColor=Color.FromArgb(255, 255, 255);
 			this.TableStyles.Add(TableStyle);
-
+			// Mono: pusta siatka psuje się, gdy widok znów dostaje wiersze, i nie odświeża się po sortowaniu
+			dataView.ListChanged+=delegate { if(VisibleRowCount==0 && DataSource!=null) { DataSource=null; DataSource=dataView; } Invalidate(); };
+			DataSource=dataView;
 
 			Filters=new FilterColection(dataView);
 
@@ -863,6 +865,7 @@ namespace Dalrilin
 					}
 
 					ModifiedRowData=null;
+					Connection.DisableAutoSynchronization=false;
 					return;
 				}
 				Connection.Columns.CopyFromControls(TempNew);
@@ -966,6 +969,7 @@ namespace Dalrilin
 			{
 				MessageBox.Show("W tej chwili nie można edytować tej pozycji",
 					"Blokada", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				Connection.DisableAutoSynchronization=false;
 				return;
 			}
 
@@ -975,6 +979,7 @@ namespace Dalrilin
 				if(DetailsForm.ShowDialog()!=DialogResult.OK)//nowy wiersz zostal odrzucony
 				{
 					Connection.FreeRow((long)TempModified[0]);
+					Connection.DisableAutoSynchronization=false;
 					return;
 				}
 				Connection.Columns.CopyFromControls(TempModified);
@@ -1036,6 +1041,7 @@ namespace Dalrilin
 			if(Connection.AllocateView((long)TempModified[0])==false)
 			{
 				MessageBox.Show("Nie możesz teraz oglądać tego wiersza\n\rjest on edytowany przez innego użytkownika");
+				Connection.DisableAutoSynchronization=false;
 				return;
 			}
 
@@ -1282,13 +1288,13 @@ namespace Dalrilin
 				&& HitTest(e.X, e.Y).Column==0	
 			   )
 			{
-				// The cursor is on a row border when within 4 pixels of a multiple of RowHeight
-				// below the header, in the arrow column.
+				// The cursor is on a row border when within 4 pixels of a multiple of RowHeight+1
+				// (the row and its grid line) below the header, in the arrow column.
 				int row=e.Y-18; //18-wysokosc naglowka
 
 				ResizeRow=row/(RowHeight+1);
 
-				int posY=ResizeRow*RowHeight; 
+				int posY=ResizeRow*(RowHeight+1); 
 
 				if(ResizeRow>0 && row>posY-4 && row<posY+4)
 				{
@@ -1334,6 +1340,7 @@ namespace Dalrilin
 		protected override void OnCurrentCellChanged(EventArgs e)
 		{
 			base.OnCurrentCellChanged (e);
+			Invalidate();	// zaznaczenie rysują kolumny, a Mono odświeża tylko nagłówki wierszy
             if (SelectionChangeEvent != null)
                 SelectionChangeEvent(this, new RowEventArg(SelectedData()));
             RefreshChilds();

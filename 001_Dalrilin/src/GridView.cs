@@ -216,6 +216,7 @@ if (!SortAscent) {
 sortExpression += " DESC";
 }
 this.dataView.Sort = sortExpression;
+this.Invalidate(); // Mono does not repaint the grid after a sort
 if (SortChanged != null)
 this.SortChanged(this, new EventArgs());
 } catch (Exception exc) {
@@ -352,7 +353,7 @@ int desc = e.Y - 18;
 // Row boundary index under the pointer; a 4 px band around it arms a resize on the next
 // mouse-down.
 ResizeRow = desc / (RowHeight + 1);
-int low = ResizeRow * RowHeight;
+int low = ResizeRow * (RowHeight + 1);
 if (ResizeRow > 0 && (desc > (low - 4) && desc < (low + 4))) {
 Cursor.Current = Cursors.SizeNS;
 RowResizePos = true;

@@ -64,7 +64,7 @@ private long InsertValue(Object Value)
 	Connection.GetObject("Instynkt:InsertQuery",str);
 	// teraz musze pobraæ _index przypisany temu kontrolerowi
 	str="SELECT LAST_INSERT_ID() FROM "+Connection.TableName;
-	long _last=(long)Connection.GetObject("Instynkt:InsertQuery:GetLast",str);
+	long _last=Convert.ToInt64(Connection.GetObject("Instynkt:InsertQuery:GetLast",str));
 	if(AdditionalFields!=null && AdditionalFields!="")
 	{
 		// jeœli wpisuje sie jakie inne wartosci, np dodane przez wspistujacego
@@ -102,9 +102,9 @@ public long FindValueByString(String text)
 {
 	text=CleanString(text);
 	String str=MainColumn.Name;
-	if(str.IndexOf("as")>0)
+	if(str.IndexOf(" as ")>0)
 	{
-		str=str.Substring(0,str.IndexOf("as")-1);
+		str=str.Substring(0,str.IndexOf(" as "));
 	}
 	str+="='"+text+"'";
 	if(SoftFiltrString!=null && SoftFiltrString!="")
@@ -115,7 +115,7 @@ public long FindValueByString(String text)
 	query+=Connection.Columns.Relations.GetRelationsString(Connection.TableName);
 	query+=" WHERE "+str;
 	Object count=Connection.GetObject("instynkt:FindValue",query);
-	if(count!=null && count is Int32 && (int)count==1)
+	if(count!=null && Convert.ToInt64(count)==1)
 	{
 		Connection.FiltrString=str;
 		Data=Connection.GetDataView();
@@ -449,7 +449,7 @@ private void ControlTextChanged(Object sender, EventArgs arg)
 		query+=Connection.Columns.Relations.GetRelationsString(Connection.TableName);
 		query+=Connection.FiltrBlocked(str);
 		
-		int count=(int)Connection.GetObject("count instynkt",query);
+		int count=Convert.ToInt32(Connection.GetObject("count instynkt",query));
 		if(count>=1 && count<=MaxItems)
 		{
 			Connection.FiltrString=str;

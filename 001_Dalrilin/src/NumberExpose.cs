@@ -49,11 +49,11 @@ namespace Dalrilin
 		}
 		public bool Editable
 		{get{ return _editable;}
-			set {_editable=value;}
+			set {_editable=value; mNumber.ReadOnly=!value;}
 		}
 		public bool Visible
 		{get{ return _visible;}
-			set {_visible=value;}
+			set {_visible=value; mNumber.Visible=value;}
 		}
 	}
 }

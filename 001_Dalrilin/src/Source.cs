@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Globalization;
 using System.Data;
+using MySqlConnector;
 
 namespace Dalrilin {
 	/// <summary>
@@ -137,6 +138,11 @@ namespace Dalrilin {
 		/// </summary>
 		private Source[] Childs;
 		/// <summary>
+		/// połączenie z bazą i bieżąca transakcja
+		/// </summary>
+		private MySqlConnection Conn;
+		private MySqlTransaction Trans;
+		/// <summary>
 		/// czy automatyczna synchronizacja widoku
 		/// </summary>
 		public bool DisableAutoSynchronization {
@@ -177,6 +183,7 @@ namespace Dalrilin {
 
 		/// <param name="ConnectionString">con string</param>
 		public Source(string ConnectionString) {
+			Init();
 			Childs=new Source[4];
 			this.ConnectionString=ConnectionString;
 		}
@@ -199,6 +206,7 @@ namespace Dalrilin {
 			   mother.Childs=NewChilds;
 			}
 			mother.Childs[i]=this;
+			Init();
 			Childs=new Source[4];
 			ConnectionString=mother.ConnectionString;
 			CurrentUser=mother.CurrentUser;
@@ -284,6 +292,7 @@ namespace Dalrilin {
 				sql = "SELECT "+Fields+" FROM "+Columns.Relations.GetRelationsString(TableName)+
 					sql;
 				ds = new DataSet();
+				new MySqlDataAdapter(Command(sql)).Fill(ds, TableName);
 			}
 			catch (Exception e) {
 				throw new DalrilinException("Source:GetDAtaVew:\n\r"+e.Message+"\n\t"+e.StackTrace);
@@ -309,6 +318,13 @@ namespace Dalrilin {
 				}
 				sql = "SELECT "+Fields+" FROM "+Columns.Relations.GetRelationsString(TableName)+
 					sql;
+				DataTable t = new DataTable();
+				new MySqlDataAdapter(Command(sql)).Fill(t);
+				grid.dataView.Table.Rows.Clear();
+				foreach(DataRow r in t.Rows)
+					grid.dataView.Table.Rows.Add(r.ItemArray);
+				grid.dataView.Table.AcceptChanges();
+				grid.Rows=new GridRows(t.Rows.Count);
 			}
 			catch (Exception e) {
 					throw new DalrilinException("Source:GetDataVew:\n\r"+e.Message+
@@ -324,7 +340,7 @@ namespace Dalrilin {
 			string save_filtr=FiltrString;
 			if(FiltrString!=null && FiltrString!="")
 				FiltrString+=" AND ";
-			FiltrString+=(DateStampField+">='"+UpdateTime.ToString()+"'");
+			FiltrString+=(DateStampField+">='"+UpdateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)+"'");
 			DataView result=GetDataView();
 			FiltrString=save_filtr;
 			return result;
@@ -337,7 +353,7 @@ namespace Dalrilin {
 			string save_filtr=FiltrString;
 			if(FiltrString!=null && FiltrString!="")
 				FiltrString+=" AND ";
-			FiltrString+=(DateStampField+">='"+UpdateTime.ToString()+"'");
+			FiltrString+=(DateStampField+">='"+UpdateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)+"'");
 			WithoutDeleted=false;	// separate deleted and not deleted rows
 			DataView result=GetDataView();
 			FiltrString=save_filtr;
@@ -348,18 +364,31 @@ namespace Dalrilin {
 		/// <summary>
 		/// transakcja
 		/// </summary>
-		public void BeginTransaction() {}
+		public void BeginTransaction() { Trans=Command("").Connection.BeginTransaction(); }
 		/// <summary>
 		/// akceptacja transakcji
 		/// </summary>
-		public void CommitTransaction() { }
+		public void CommitTransaction() { if(Trans!=null) Trans.Commit(); Trans=null; }
 		/// <summary>
 		/// anulacja transakcji
 		/// </summary>
-		public void RollbackTransaction() { }
+		public void RollbackTransaction() { if(Trans!=null) Trans.Rollback(); Trans=null; }
+
+		/// <summary>
+		/// polecenie na połączeniu źródła (otwieranym przy pierwszym użyciu)
+		/// </summary>
+		private MySqlCommand Command(string query) {
+			if(Conn==null) {
+				Conn=new MySqlConnection(ConnectionString);
+				Conn.StateChange+=new StateChangeEventHandler(ConnectionBroken);
+				Conn.Open();
+			}
+			return new MySqlCommand(query, Conn, Trans);
+		}
 
 		public object GetObject(string name, string query) {
-			return new object();
+			object o=Command(query).ExecuteScalar();
+			return o==DBNull.Value ? null : o;
 		}
 
 		/// <summary>
@@ -396,7 +425,7 @@ namespace Dalrilin {
 				query=query_base+CurrentUser.GroupId.ToString()+" AND ";
 				query+=PrivilegeTable_Type+"<>0";
 				privilege = GetObject("GetPrivilege",query);
-				if (privilege==null || (short)privilege==0) {
+				if (privilege==null || Convert.ToInt16(privilege)==0) {
 					if(CurrentUser.GroupId==1)				// admin has privilege
 						return true;
 					else
@@ -404,7 +433,7 @@ namespace Dalrilin {
 				}
 			}
 			else {
-			   if ((short)privilege==0) {
+			   if (Convert.ToInt16(privilege)==0) {
 					if(CurrentUser.GroupId==1)				// admin has privilege
 						return true;
 					else
@@ -415,12 +444,14 @@ namespace Dalrilin {
 		}
 
 		/// <summary>
-		/// potrzebne do autonumerowania - nie znam zadnej bazy ktora to by umiała (obecnie) więc nie ma
-		/// praktycznie w przeciwnym razie by wstawiało pusty wiersz i zwracało id
+		/// potrzebne do autonumerowania - wstawia pusty wiersz ze stanem allocated i zwraca jego id
 		/// </summary>
 		public long AllocateNewRow() 
 		{
-			return -1;
+			MySqlCommand c=Command("INSERT INTO "+TableName+" ("+RowStatusName+") VALUES (@status)");
+			c.Parameters.AddWithValue("@status", (short)SQLRowStatus.allocated);
+			c.ExecuteNonQuery();
+			return c.LastInsertedId;
 		}
 		/// <summary>
 		/// potrzebne jeszez do nowego wiersza a raczej autonumberingu zeby anulowac
@@ -435,7 +466,7 @@ namespace Dalrilin {
 			string query1 = "SELECT "+RowStatusName+" FROM "+TableName+" WHERE "+
 				IDFieldName+"="+id.ToString(),
 				query2 = "UPDATE "+TableName+" SET "+RowStatusName+"=";
-			short status = (short)GetObject("Get status for alloc",query1);
+			short status = Convert.ToInt16(GetObject("Get status for alloc",query1));
 			if(status==(short)SQLRowStatus.free || status>=(short)SQLRowStatus.viewed) {
 				if(status==(short)SQLRowStatus.free)
 					status=(short)SQLRowStatus.viewed;
@@ -454,7 +485,7 @@ namespace Dalrilin {
 			string query1 = "SELECT "+RowStatusName+" FROM "+TableName+" WHERE "+
 				IDFieldName+"="+id.ToString(),
 				query2 = "UPDATE "+TableName+" SET "+RowStatusName+"=";
-			int status = (short)GetObject("Get status for free",query1);
+			int status = Convert.ToInt16(GetObject("Get status for free",query1));
 			if(status>=(int)SQLRowStatus.viewed) {
 				
 				if(status==(short)SQLRowStatus.viewed)
@@ -479,7 +510,7 @@ namespace Dalrilin {
 			string query1 = "SELECT "+RowStatusName+" FROM "+TableName+" WHERE "+
 				IDFieldName+"="+id.ToString(),
 				query2 = "UPDATE "+TableName+" SET "+RowStatusName+"=";
-			short status = (short)GetObject("Get status for modify",query1);
+			short status = Convert.ToInt16(GetObject("Get status for modify",query1));
 			if(status==(short)SQLRowStatus.free) {
 				query2+=((short)SQLRowStatus.edited).ToString()+" WHERE "+IDFieldName+"="+id.ToString();
 				GetObject("Set status for modify",query2);
@@ -499,12 +530,13 @@ namespace Dalrilin {
 				case "System.Double": dat=((double)ob).ToString(new CultureInfo("en-US")); break;
 				case "System.Single": dat=((float)ob).ToString(new CultureInfo("en-US")); break;
 				case "float": dat=((float)ob).ToString(new CultureInfo("en-US")); break;
+				case "System.DateTime": dat=((DateTime)ob).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); break;
 				default: dat=ob.ToString();	break;
 			}
 			string result = "'";
 			//чистка от возможных кавычек
 			for(int i=0; i<dat.Length; i++) {
-				if(dat[i]=='\\' || dat[i]=='\'' || dat[i]=='"' || dat[i]=='_' || dat[i]=='%')
+				if(dat[i]=='\\' || dat[i]=='\'' || dat[i]=='"')
 					result+="\\";
 				result+=dat[i];
 			}
@@ -576,7 +608,7 @@ namespace Dalrilin {
 			
 			if(UpdateTime<=DBlastupdate) {
 				SourceChange(this,new EventArgs());
-				 UpdateTime=DateTime.Parse( (string)GetObject("GetNow", "SELECT NOW()"));
+				 UpdateTime=Convert.ToDateTime(GetObject("GetNow", "SELECT NOW()"));
 					
 			}
 			if(UpdateBase!=null)
@@ -586,8 +618,8 @@ namespace Dalrilin {
 		}
 
 		public void SetSyncTimer(int Interval) {
-			if((int)GetObject("Look for TableStamp",
-					"SELECT COUNT(*) FROM changedate WHERE TableName='"+TableName+"'")==0
+			if(Convert.ToInt32(GetObject("Look for TableStamp",
+					"SELECT COUNT(*) FROM changedate WHERE TableName='"+TableName+"'"))==0
 			) {
 				GetObject("Create ChangeDate",
 					"INSERT INTO changedate (TableName, ChangeDate) "+

@@ -92,11 +92,11 @@ mText.Text=string.Format(StringFormat,data);
 }
 public bool Editable
 {get{ return _editable;}
-set {_editable=value;}
+set {_editable=value; if(mText is TextBoxBase) ((TextBoxBase)mText).ReadOnly=!value;}
 }
 public bool Visible
 {get{ return _visible;}
-set {_visible=value;}
+set {_visible=value; mText.Visible=value;}
 }
 }
 }

@@ -450,6 +450,8 @@ namespace Nexo2PSS
             myResultGrid.Size = new Size(552, 277);
             myResultGrid.SortByZeroColumn = false;
             myResultGrid.TabIndex = 2;
+            // GridView adds its own unnamed style; Mono refuses a second style with the same (empty) name.
+            myResultGrid.TableStyles.Clear();
             myResultGrid.TableStyles.AddRange(new DataGridTableStyle[] {
             dataGridTableStyle1});
             myResultGrid.TabStop = false;

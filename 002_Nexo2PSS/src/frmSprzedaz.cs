@@ -579,10 +579,10 @@ namespace Nexo2PSS
             // if set date
             if (!_notSetDate)
             {
-                // Dates are sent as yyyyMMdd literals. Both bounds are compared against the column
-                // value as stored.
+                // Dates are sent as yyyyMMdd literals. The upper bound is the next midnight, so
+                // documents entered during the last day of the period are included.
                 query += $" AND ([DataWprowadzenia] >= '{_dateFrom:yyyyMMdd}')";
-                query += $" AND ([DataWprowadzenia] <= '{_dateTo:yyyyMMdd}')";
+                query += $" AND ([DataWprowadzenia] < '{_dateTo.AddDays(1):yyyyMMdd}')";
             }
             // get sales
             var sales = CommonHelper.GetDataView(_connection, query);
@@ -745,7 +745,8 @@ namespace Nexo2PSS
                 }
                 if (_filter.dtpDataDo.Checked)
                 {
-                    filter += $" AND ([w_DataWyst] <= '{_filter.dtpDataDo.Value.ToShortDateString()}')";
+                    // Before the next midnight, so rows entered later that day stay in.
+                    filter += $" AND ([w_DataWyst] < '{_filter.dtpDataDo.Value.Date.AddDays(1).ToShortDateString()}')";
                 }
                 if (!string.IsNullOrEmpty(_filter.txtNumerOd.Text.Trim()))
                 {

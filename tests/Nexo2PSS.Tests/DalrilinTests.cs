@@ -1,0 +1,238 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Dalrilin;
+using MySqlConnector;
+using Xunit;
+using static Nexo2PSS.Tests.TestSupport;
+
+namespace Nexo2PSS.Tests
+{
+	/// <summary>Jobs L1-L6 of the Dalrilin library against the example's database DalrilinDemo.</summary>
+	public class DalrilinTests
+	{
+		const string Cs = "Server=127.0.0.1;Port=3306;Database=DalrilinDemo;User ID=dalrilin;Password=dalrilin";
+		const string Visible = "(status IS NULL OR status=0 OR status>=3)";
+
+		static object Sql(string sql)
+		{
+			using (var connection = new MySqlConnection(Cs))
+			{
+				connection.Open();
+				return new MySqlCommand(sql, connection).ExecuteScalar();
+			}
+		}
+
+		static Source Mother(long user = 1, long group = 2) => new Source(Cs)
+		{
+			CurrentUser = new UserDescription { Id = user, GroupId = group },
+			PrivilegeTableName = "uprawnienia", PrivilegeTable_Code = "kod", PrivilegeTable_Access = "dostep",
+			PrivilegeTable_Id = "uzytkownik", PrivilegeTable_Type = "typ"
+		};
+
+		// the example's grid over towary, shown in a form
+		static Grid ShownGrid()
+		{
+			var grid = new Grid { Dock = DockStyle.Fill };
+			var form = new Form { ClientSize = new Size(700, 300) };
+			form.Controls.Add(grid);
+			grid.SetConnection(Mother());
+			grid.SetTable("towary", "id", "stamp", "status");
+			grid.SetSort("towary.id");
+			foreach (var c in new[] { ("nazwa", typeof(string)), ("cena", typeof(decimal)), ("ilosc", typeof(int)), ("dostawa", typeof(DateTime)), ("rodzaj", typeof(short)) })
+			{
+				grid.AddColumn(c.Item1, "towary", c.Item2);
+				grid.ShowColumn(c.Item1, c.Item1, 100, true, null);
+			}
+			grid.Connection.Columns["rodzaj"].Posibilities = new[] { "meble", "chemia", "narzędzia" };
+			grid.SetTableName("towary");
+			Assert.True(grid.Create());
+			form.Show();
+			Application.DoEvents();
+			return grid;
+		}
+
+		// L2/L4: Create shows every visible row of the table; an UPDATE by another client appears on
+		// the next synchronization, and the grid still follows clicks afterwards.
+		[Fact]
+		public void GridCreate_ShowsRows_FollowsOtherClients()
+		{
+			var grid = ShownGrid();
+			Assert.Same(grid.dataView, grid.DataSource);
+			Assert.Equal(Convert.ToInt32(Sql("SELECT COUNT(*) FROM towary WHERE " + Visible)), grid.BindingContext[grid.dataView].Count);
+			Assert.Equal(Sql("SELECT nazwa FROM towary WHERE " + Visible + " ORDER BY id LIMIT 1"), grid[0, 1]);
+
+			var name = (string)Sql("SELECT nazwa FROM towary WHERE id=2");
+			grid.SetSyncInterval(60000);
+			grid.Connection.Synchronize(null, null);
+			try
+			{
+				Sql("UPDATE towary SET nazwa='Stół z innego klienta' WHERE id=2");
+				grid.Connection.Synchronize(null, null);
+				Assert.Equal("Stół z innego klienta", grid.dataView.Table.Select("[towary.id]=2")[0]["nazwa"]);
+				grid.CurrentCell = new DataGridCell(2, 1);
+				Assert.Equal(2, grid.CurrentCell.RowNumber);
+			}
+			finally
+			{
+				Sql("UPDATE towary SET nazwa='" + name + "' WHERE id=2");
+				grid.Connection.DisposeAll();
+				grid.FindForm().Close();
+			}
+		}
+
+		// L2/L3: a new row is allocated, filled (text with _ and %, a date) and deleted through
+		// Source, and the status locks keep a second Source out of an edited row.
+		[Fact]
+		public void Source_AllocatesUpdatesDeletes_AndLocksRows()
+		{
+			var grid = ShownGrid();
+			var a = grid.Connection;
+			var b = new Source(a) { TableName = "towary", IDFieldName = "id", RowStatusName = "status" };
+			long id = a.AllocateNewRow();
+			try
+			{
+				Assert.Equal((short)Source.SQLRowStatus.allocated, Sql("SELECT status FROM towary WHERE id=" + id));
+				a.BeginTransaction();
+				a.UpdateRow(new object[] { id, "Klej_b 50%", 12.5m, 3, new DateTime(2024, 5, 6), (short)1 });
+				a.CommitTransaction();
+				Assert.Equal("Klej_b 50%", Sql("SELECT nazwa FROM towary WHERE id=" + id));
+				Assert.Equal(new DateTime(2024, 5, 6), Sql("SELECT dostawa FROM towary WHERE id=" + id));
+				a.FiltrString = "towary.id=" + id;
+				Assert.Single(a.GetDataView());
+
+				Assert.True(a.AllocModify(id));
+				Assert.False(b.AllocModify(id));
+				Assert.False(b.AllocateView(id));
+				a.FreeRow(id);
+				Assert.True(b.AllocateView(id));
+				Assert.True(a.AllocateView(id));
+				Assert.False(a.AllocModify(id));
+				a.FreeView(id);
+				b.FreeView(id);
+				Assert.True(b.AllocModify(id));
+				b.FreeRow(id);
+
+				a.DeleteRow(id);
+				Assert.Empty(a.GetDataView());
+				Assert.Equal((short)Source.SQLRowStatus.deleted, Sql("SELECT status FROM towary WHERE id=" + id));
+			}
+			finally
+			{
+				a.CancelAllocateRow(id);
+				grid.FindForm().Close();
+			}
+		}
+
+		// L5: each control type of the filter dialog builds a filter the grid's view applies
+		// like the same condition in SQL; every control lies inside its row.
+		[Fact]
+		public void FilterForm_FiltersEachColumnType()
+		{
+			var grid = ShownGrid();
+			var form = new FilterForm(grid.Connection.Columns);
+			var panels = form.Controls.Cast<Control>().Where(p => p.Controls.Count > 2).ToArray();
+			Assert.Equal(5, panels.Length);
+			Assert.All(panels.SelectMany(p => p.Controls.Cast<Control>()), c => Assert.True(c.Top < 30 && c.Dock == DockStyle.None));
+			var filter = grid.Filters.Add();
+			void Check(string where)
+			{
+				filter.FilterString = (string)Call(Get<object>(form, "filters"), "GetFilterString");
+				Assert.Equal(Convert.ToInt32(Sql("SELECT COUNT(*) FROM towary WHERE " + Visible + " AND " + where)), grid.dataView.Count);
+				foreach (var p in panels) ((ComboBox)p.Controls[p.Controls.Count - 2]).SelectedIndex = 0;
+				foreach (var t in panels.SelectMany(p => p.Controls.OfType<TextBox>())) t.Text = "";
+			}
+			panels[0].Controls[0].Text = "Farba";
+			Check("nazwa LIKE '%Farba%'");
+			((ComboBox)panels[1].Controls[2]).SelectedIndex = 3;
+			panels[1].Controls[1].Text = "100";
+			panels[1].Controls[0].Text = "300";
+			Check("cena BETWEEN 100 AND 300");
+			((ComboBox)panels[2].Controls[2]).SelectedIndex = 1;
+			panels[2].Controls[1].Text = "50";
+			Check("ilosc>=50");
+			((ComboBox)panels[3].Controls[2]).SelectedIndex = 7;
+			((DateTimePicker)panels[3].Controls[1]).Value = new DateTime(2024, 5, 1, 13, 0, 0);
+			((DateTimePicker)panels[3].Controls[0]).Value = new DateTime(2024, 5, 31, 9, 0, 0);
+			Check("dostawa BETWEEN '2024-05-01' AND '2024-05-31'");
+			((ComboBox)panels[4].Controls[0]).SelectedIndex = 2;
+			Check("rodzaj=1");
+			grid.FindForm().Close();
+		}
+
+		// L6: typing lists matching names from the lookup table, picking one fills the bound id;
+		// a name column containing "as" is found; a new name is inserted only with the privilege.
+		[Fact]
+		public void Instynkt_ListsPicksAndInsertsLookupValues()
+		{
+			Instynkt Lookup(string column, Source mother)
+			{
+				var box = new TextBox();
+				new Form().Controls.Add(box);
+				var instynkt = new Instynkt { Insertable = true };
+				instynkt.SetupConnection("producenci", "id", "zmiana", "stan", mother);
+				instynkt.Connection.SetPrivileges("producenci_dodaj", null, null);
+				instynkt.SetInstynkt(column, box);
+				instynkt.Create();
+				return instynkt;
+			}
+			var producer = Lookup("producent", Mother());
+			var forceCheck = typeof(Instynkt).GetField("ForceCheck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var text = ((TextExpose)producer.MainColumn.DataView).mText;
+			forceCheck.SetValue(producer, true);	// as if typed into the focused box
+			text.Text = "Far";
+			forceCheck.SetValue(producer, false);
+			Assert.Equal(new[] { "Farby Śnieżka" }, producer.Data.Cast<DataRowView>().Select(r => r["producent"]));
+			producer.InstynktList.SelectedIndex = 0;
+			Call(producer, "InstynktClick", null, EventArgs.Empty);
+			Assert.Equal(2L, producer.GetValue());
+			Assert.Equal("Farby Śnieżka", text.Text);
+			Assert.Equal(3L, Lookup("miasto", Mother()).FindValueByString("Poznań"));
+
+			var stranger = Lookup("producent", Mother(3, 3));
+			stranger.SetValue("Bez Uprawnień Sp. z o.o.", typeof(string));
+			Assert.Equal(-1L, stranger.GetValue());
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += (s, e) => { foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList()) box.DialogResult = DialogResult.Yes; };
+			timer.Start();
+			try
+			{
+				producer.SetValue("Nowy Producent Testowy", typeof(string));
+				long id = producer.GetValue();
+				Assert.Equal("Nowy Producent Testowy", Sql("SELECT producent FROM producenci WHERE id=" + id));
+			}
+			finally
+			{
+				timer.Stop();
+				Sql("DELETE FROM producenci WHERE producent IN ('Nowy Producent Testowy', 'Bez Uprawnień Sp. z o.o.')");
+			}
+		}
+
+		// L1: typing in a column sorted descending moves to the last row when only it matches.
+		[Fact]
+		public void GridView_DescendingTypeAhead_ReachesLastRow()
+		{
+			var table = new DataTable("t");
+			table.Columns.Add("id", typeof(long));
+			table.Columns.Add("n", typeof(string));
+			foreach (var n in new[] { "b", "d", "a", "c" }) table.Rows.Add((long)table.Rows.Count, n);
+			var view = new GridView { Dock = DockStyle.Fill, SortedColumn = 1, SortAscent = false };
+			var style = new DataGridTableStyle { MappingName = "t", RowHeadersVisible = false };
+			style.GridColumnStyles.Add(new DataGridTextBoxColumn { MappingName = "id" });
+			style.GridColumnStyles.Add(new DataGridTextBoxColumn { MappingName = "n" });
+			view.TableStyles.Clear();
+			view.TableStyles.Add(style);
+			view.DataSource = new DataView(table) { Sort = "n DESC" };
+			var form = new Form();
+			form.Controls.Add(view);
+			form.Show();
+			Application.DoEvents();
+			Get<TextBox>(view, "flowEdit").Text = "A";
+			Assert.Equal(3, view.CurrentRowIndex);
+			Assert.Equal("a", view[3, 1]);
+			form.Close();
+		}
+	}
+}
