@@ -637,7 +637,7 @@ namespace Nexo2PSS
             })
             {
                 // create checkbox column
-                tableStyle.GridColumnStyles.Add(new DataGridBoolColumn
+                tableStyle.GridColumnStyles.Add(new TickColumn
                 {
                     Width = 20,
                     MappingName = @"w_IsSelect",
@@ -729,6 +729,16 @@ namespace Nexo2PSS
                 myResultGrid.TableStyles.Clear();
                 myResultGrid.TableStyles.Add(tableStyle);
             }
+        }
+
+        /// <summary>
+        /// Mono's DataGridBoolColumn ticks only bool data. This one hands it the stored value, so
+        /// the 1 and 0 of w_IsSelect are matched against TrueValue and FalseValue.
+        /// </summary>
+        private class TickColumn : DataGridBoolColumn
+        {
+            protected override object GetColumnValueAtRow(CurrencyManager source, int rowNum) =>
+                ((DataRowView)source.List[rowNum])[MappingName];
         }
 
         private void DoFilter()

@@ -157,8 +157,7 @@ INSERT INTO KodyKreskowe VALUES
 -- Product 1 sits in two warehouses; product 4 has no stock; product 6 has no stock row.
 INSERT INTO StanyMagazynowe VALUES (1, 120.000), (1, 30.000), (2, 12.500), (3, 500.000), (4, 0.000), (5, 3.000);
 
--- Documents dated relative to today. Document 1 is at midnight, so it also passes the program's
--- "today" filter, which compares against yyyyMMdd (midnight); the others carry a time of day.
+-- Documents dated relative to today, each with a time of day.
 SET @today = CURDATE();
 SET @month1 = DATE_FORMAT(@today, '%Y-%m-01');
 SET @thisMonth = GREATEST(@today - INTERVAL 3 DAY, @month1);
@@ -168,7 +167,7 @@ SET @lastYear = @today - INTERVAL 1 YEAR;
 
 INSERT INTO Dokumenty (Id, Symbol, NumerWewnetrzny_Numer, NumerWewnetrzny_PelnaSygnatura, DataWprowadzenia,
                        DataWydaniaWystawienia, PodmiotId, PodmiotWybranyId, StatusDokumentuId) VALUES
-  (1, 'FS', 12, '', @today, @today, 2, 2, 1),
+  (1, 'FS', 12, '', @today + INTERVAL '08:05' HOUR_MINUTE, @today, 2, 2, 1),
   (2, 'FS', 13, '', @today + INTERVAL '10:15' HOUR_MINUTE, @today, 3, 3, 1),
   (3, 'PA', 40, '', @today + INTERVAL '12:40' HOUR_MINUTE, @today, 4, 4, 1),
   (4, 'FS', 11, '', @thisMonth + INTERVAL '09:00' HOUR_MINUTE, @thisMonth, 5, 5, 1),

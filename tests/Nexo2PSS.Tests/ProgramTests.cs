@@ -142,6 +142,7 @@ namespace Nexo2PSS.Tests
 
 				Period(form, 9);
 				int all = Grid(form).Count;
+				var allDates = Dates(form);
 				using (var command = new System.Data.SqlClient.SqlCommand("SELECT COUNT(*) FROM Dokumenty D JOIN StatusyDokumentow S ON D.StatusDokumentuId = S.Id WHERE D.Symbol = 'FS' AND S.SkutekMagazynowyWydania = 3", connection))
 					Assert.Equal(Convert.ToInt32(command.ExecuteScalar()), all);
 
@@ -157,7 +158,7 @@ namespace Nexo2PSS.Tests
 					Period(form, index);
 					Assert.Equal($"od {from:yyyy-MM-dd} do {to:yyyy-MM-dd}", Get<ToolStripLabel>(form, "lOkres").Text);
 					Assert.All(Dates(form), d => Assert.InRange(d.Date, from, to));
-					Assert.InRange(Grid(form).Count, 1, all - 1);
+					Assert.Equal(allDates.Count(d => d.Date >= from && d.Date <= to), Grid(form).Count);
 				}
 			}
 		}

@@ -48,18 +48,17 @@ namespace Nexo2PSS.Tests
 			var timer = new Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
 			{
-				foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+				var forms = Application.OpenForms.Cast<Form>().ToList();
+				foreach (Form form in forms.Where(f => f.GetType().Name.Contains("MessageBox")))
 				{
-					if (form.GetType().Name.Contains("MessageBox"))
-					{
-						closed.Add(form.Text);
-						form.Close();
-					}
-					else if (!busy && form.Visible && form.IsHandleCreated)
-					{
-						busy = true;
-						form.BeginInvoke(new Action(() => { try { answer(form); } finally { busy = false; } }));
-					}
+					closed.Add(form.Text);
+					form.Close();
+				}
+				var others = forms.Where(f => !f.GetType().Name.Contains("MessageBox") && f.Visible && f.IsHandleCreated).ToList();
+				if (!busy && others.Count > 0)
+				{
+					busy = true;
+					others[0].BeginInvoke(new Action(() => { try { others.ForEach(answer); } finally { busy = false; } }));
 				}
 			};
 			timer.Start();
