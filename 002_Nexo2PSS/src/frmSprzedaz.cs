@@ -732,13 +732,19 @@ namespace Nexo2PSS
         }
 
         /// <summary>
-        /// Mono's DataGridBoolColumn ticks only bool data. This one hands it the stored value, so
-        /// the 1 and 0 of w_IsSelect are matched against TrueValue and FalseValue.
+        /// Mono's DataGridBoolColumn ticks only bool data, and on the read-only grid it keeps and
+        /// toggles a tick state of its own for the cell being edited. This one hands it the stored
+        /// value and never starts an edit, so the tick always shows w_IsSelect, which
+        /// CheckUnCheckRow alone changes.
         /// </summary>
         private class TickColumn : DataGridBoolColumn
         {
             protected override object GetColumnValueAtRow(CurrencyManager source, int rowNum) =>
                 ((DataRowView)source.List[rowNum])[MappingName];
+
+            protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string displayText, bool cellIsVisible)
+            {
+            }
         }
 
         private void DoFilter()
