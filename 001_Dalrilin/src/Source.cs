@@ -340,7 +340,7 @@ namespace Dalrilin {
 			string save_filtr=FiltrString;
 			if(FiltrString!=null && FiltrString!="")
 				FiltrString+=" AND ";
-			FiltrString+=(DateStampField+">='"+UpdateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)+"'");
+			FiltrString+=(DateStampField+">="+MyString(UpdateTime));
 			DataView result=GetDataView();
 			FiltrString=save_filtr;
 			return result;
@@ -353,7 +353,7 @@ namespace Dalrilin {
 			string save_filtr=FiltrString;
 			if(FiltrString!=null && FiltrString!="")
 				FiltrString+=" AND ";
-			FiltrString+=(DateStampField+">='"+UpdateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)+"'");
+			FiltrString+=(DateStampField+">="+MyString(UpdateTime));
 			WithoutDeleted=false;	// separate deleted and not deleted rows
 			DataView result=GetDataView();
 			FiltrString=save_filtr;
@@ -364,7 +364,7 @@ namespace Dalrilin {
 		/// <summary>
 		/// transakcja
 		/// </summary>
-		public void BeginTransaction() { Trans=Command("").Connection.BeginTransaction(); }
+		public void BeginTransaction() { Trans=Open().BeginTransaction(); }
 		/// <summary>
 		/// akceptacja transakcji
 		/// </summary>
@@ -375,15 +375,19 @@ namespace Dalrilin {
 		public void RollbackTransaction() { if(Trans!=null) Trans.Rollback(); Trans=null; }
 
 		/// <summary>
-		/// polecenie na połączeniu źródła (otwieranym przy pierwszym użyciu)
+		/// połączenie źródła, otwierane przy pierwszym użyciu
 		/// </summary>
-		private MySqlCommand Command(string query) {
+		private MySqlConnection Open() {
 			if(Conn==null) {
 				Conn=new MySqlConnection(ConnectionString);
 				Conn.StateChange+=new StateChangeEventHandler(ConnectionBroken);
 				Conn.Open();
 			}
-			return new MySqlCommand(query, Conn, Trans);
+			return Conn;
+		}
+
+		private MySqlCommand Command(string query) {
+			return new MySqlCommand(query, Open(), Trans);
 		}
 
 		public object GetObject(string name, string query) {
