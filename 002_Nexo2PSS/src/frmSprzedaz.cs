@@ -735,12 +735,13 @@ namespace Nexo2PSS
         /// Mono's DataGridBoolColumn ticks only bool data, and on the read-only grid it keeps and
         /// toggles a tick state of its own for the cell being edited. This one hands it the stored
         /// value and never starts an edit, so the tick always shows w_IsSelect, which
-        /// CheckUnCheckRow alone changes.
+        /// CheckUnCheckRow alone changes. When a filter shrinks the view, Mono repaints before it
+        /// drops the rows that are gone; those get DBNull, as Mono's own column styles give them.
         /// </summary>
         private class TickColumn : DataGridBoolColumn
         {
             protected override object GetColumnValueAtRow(CurrencyManager source, int rowNum) =>
-                ((DataRowView)source.List[rowNum])[MappingName];
+                rowNum < source.Count ? ((DataRowView)source.List[rowNum])[MappingName] : DBNull.Value;
 
             protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string displayText, bool cellIsVisible)
             {

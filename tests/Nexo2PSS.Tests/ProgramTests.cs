@@ -219,6 +219,21 @@ namespace Nexo2PSS.Tests
 				var filter = new frmFilter();
 				form.GetType().GetField("_filter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, filter);
 
+				// The type-ahead leaves the current cell in the tick column of a lower row; a filter
+				// from the dialog down to one document keeps the list shown.
+				var grid = Grid(form);
+				Get<ToolStripMenuItem>(form, "mnKontrahent").PerformClick();
+				Get<ToolStripMenuItem>(form, "mnMalejaco").PerformClick();
+				Call(grid, "OnKeyPress", new KeyPressEventArgs(char.ToLower(((string)view[1]["w_Kontrahent"])[0])));
+				Assert.Equal(1, grid.CurrentRowIndex);
+				var last = view[view.Count - 1]["w_Nr"].ToString();
+				Answer(f => { if (f == filter) { filter.txtNumerOd.Text = filter.txtNumerDo.Text = last; f.DialogResult = DialogResult.OK; } },
+					() => Get<ToolStripMenuItem>(form, "mnFilter").PerformClick());
+				Application.DoEvents();
+				Assert.Equal(1, view.Count);
+				Assert.True(grid.Visible);
+				filter.txtNumerOd.Text = filter.txtNumerDo.Text = "";
+
 				filter.dtpDataOd.Value = filter.dtpDataDo.Value = day;
 				filter.dtpDataOd.Checked = filter.dtpDataDo.Checked = true;
 				Call(form, "DoFilter");
