@@ -360,7 +360,7 @@ namespace Nexo2PSS
                     query += " INNER JOIN ModelDanychContainer.JednostkiMiar AS JM ON JMA.JednostkaMiary_Id = JM.Id";
                     query += " INNER JOIN [ModelDanychContainer].[RodzajeAsortymentu] AS RA ON A.Rodzaj_Id = RA.Id";
                     query += " LEFT JOIN (SELECT Asortyment_Id, SUM(IloscDostepna) AS w_Stan FROM [ModelDanychContainer].[StanyMagazynowe]  GROUP BY Asortyment_Id) AS ST ON A.Id = ST.Asortyment_Id";
-                    query += " LEFT JOIN (SELECT [Id],[PoleWlasne1],[PoleWlasne2],[PoleWlasne3],[PoleWlasne4],[PoleWlasne5],[PoleWlasne6],[PoleWlasne7],[PoleWlasne8] FROM [ModelDanychContainer].[Podmioty_PolaWlasnePodmiot]) AS PW ON A.Id = PW.Id";
+                    query += " LEFT JOIN (SELECT [Id],[PoleWlasne1],[PoleWlasne2],[PoleWlasne3],[PoleWlasne4],[PoleWlasne5],[PoleWlasne6],[PoleWlasne7],[PoleWlasne8] FROM [ModelDanychContainer].[Podmioty_PolaWlasnePodmiot]) AS PW ON P.Id = PW.Id";
                     // The ids come from Convert.ToInt32, so the IN list contains only integers
                     // separated by commas.
                     query += $" WHERE (D.Id IN ({string.Join(",", idList)}))";

@@ -121,7 +121,7 @@ INSERT INTO Podmioty VALUES
   (4, 1, NULL, 'Klient detaliczny', 'DETAL'),
   (5, 2, '854-000-21-09', 'Sklep Ćma', 'CMA');
 
--- Joined by the export on the product id; product 6 has no row.
+-- Contractors' own fields, by Podmioty.Id.
 INSERT INTO Podmioty_PolaWlasnePodmiot VALUES
   (1, 'PL01', 'Kraków', 'A1', NULL, 'e1', 'f1', 'g1', 'h1'),
   (2, 'PL02', 'Łódź', 'A2', 'd2', 'e2', 'f2', 'g2', 'h2'),

@@ -19,10 +19,10 @@ namespace Nexo2PSS.Tests
 	{
 		static readonly string ExportDirectory = Path.Combine(Path.GetTempPath(), "nexo2pss-export");
 
-		static ParametersModel Parameters(string documentType = "FS", string alias = "SKL") => new ParametersModel
+		static ParametersModel Parameters(string documentType = "FS", string alias = "SKL", string klientSymbol = "Sygnatura_PelnaSygnatura") => new ParametersModel
 		{
 			ExportDirectory = ExportDirectory, DocumentType = documentType, AliasPSS = alias, LongDocumentNumber = false,
-			PriceType = "cena brutto", KlientSymbol = "Sygnatura_PelnaSygnatura", NotActiveProducts = true, NotInStockProducts = false
+			PriceType = "cena brutto", KlientSymbol = klientSymbol, NotActiveProducts = true, NotInStockProducts = false
 		};
 
 		static void SaveParameters(ParametersModel parameters)
@@ -276,8 +276,21 @@ namespace Nexo2PSS.Tests
 			return File.Exists(file) ? File.ReadAllLines(file, Encoding.GetEncoding("ISO-8859-2")) : null;
 		}
 
+		// the document's contractor's value in a column of Podmioty (P) or its own fields (PW)
+		static object Contractor(System.Data.SqlClient.SqlConnection connection, string column, string number)
+		{
+			var sql = "SELECT " + column + " FROM ModelDanychContainer.Dokumenty AS D INNER JOIN ModelDanychContainer.Podmioty AS P ON D.PodmiotId = P.Id"
+				+ " LEFT JOIN ModelDanychContainer.Podmioty_PolaWlasnePodmiot AS PW ON P.Id = PW.Id WHERE D.NumerWewnetrzny_PelnaSygnatura = @number";
+			using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
+			{
+				command.Parameters.AddWithValue("@number", number);
+				return command.ExecuteScalar();
+			}
+		}
+
 		// P5 + P6: Space and Zaznacz/Odznacz wszystkie set the ticks; only ticked, visible documents are
-		// exported, one 17-field line per document line; a missing parameter warns and writes nothing.
+		// exported, one 17-field line per document line, the client symbol taken from the document's
+		// contractor; a missing parameter warns and writes nothing.
 		[Fact]
 		public void Export_WritesTickedVisibleDocuments_MissingParameterWarns()
 		{
@@ -303,6 +316,7 @@ namespace Nexo2PSS.Tests
 					Assert.Equal("SKL", fields[0]);
 					Assert.Equal(number.Substring(number.IndexOf(' ') + 1), fields[11]);
 					Assert.Equal("V", fields[13]);
+					Assert.Equal(Contractor(connection, "P.Sygnatura_PelnaSygnatura", number), fields[14]);
 					Assert.Contains(fields[5], new[] { "T", "O" });
 				}
 
@@ -313,8 +327,11 @@ namespace Nexo2PSS.Tests
 				Get<ToolStripMenuItem>(form, "mnZaznaczWszystkie").PerformClick();
 				Assert.Equal(grid.dataView.Count, grid.dataView.Table.Rows.Cast<DataRow>().Count(r => r["w_IsSelect"].ToString() == "1"));
 				var visible = (string)grid.dataView[0]["w_NrPelny"];
+				SaveParameters(Parameters(klientSymbol: "PoleWlasne1"));
 				lines = Export(form, out boxes);
+				Assert.NotEmpty(lines);
 				Assert.All(lines, l => Assert.Equal(visible.Substring(visible.IndexOf(' ') + 1), l.Split(':')[11]));
+				Assert.All(lines, l => Assert.Equal(Contractor(connection, "PW.PoleWlasne1", visible), l.Split(':')[14]));
 
 				SaveParameters(Parameters(alias: ""));
 				Assert.Null(Export(form, out boxes));
