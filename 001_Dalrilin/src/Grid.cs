@@ -1351,6 +1351,8 @@ namespace Dalrilin
 			if(!DisableRefreshing)
 			{
 				base.OnDataSourceChanged (e);
+				if(DataSource==null)	// Mono zgłasza zmianę przy każdej zmianie BindingContext
+					return;
 				RefreshChilds();
 				if(DataChangeEvent!=null)
 					DataChangeEvent(this, e);

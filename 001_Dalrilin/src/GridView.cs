@@ -390,6 +390,7 @@ this.CurrentRowIndex = this.CurrentCell.RowNumber;
 protected override void OnCurrentCellChanged(System.EventArgs e)
 {
 base.OnCurrentCellChanged(e);
+this.Invalidate(); // the columns paint the selection, and Mono repaints only the row headers
 if ((SelectionChangeEvent != null))
 SelectionChangeEvent(this, new RowEventArg(this.SelectedData()));
 }

@@ -83,6 +83,50 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
+		// L2/L3: a master Grid over producenci drives a detail Grid over towary through a child
+		// filter; both grids are on the form before either is set up, as Designer code adds them.
+		[Fact]
+		public void MasterGrid_FiltersDetailGrid_ByCurrentRow()
+		{
+			var master = new Grid { Dock = DockStyle.Left, Width = 300 };
+			var detail = new Grid { Dock = DockStyle.Fill };
+			var form = new Form { ClientSize = new Size(700, 300) };
+			form.Controls.Add(detail);
+			form.Controls.Add(master);
+			detail.SetConnection(Mother());
+			detail.SetTable("towary", "id", "stamp", "status");
+			detail.AddColumn("nazwa", "towary", typeof(string));
+			detail.ShowColumn("nazwa", "Nazwa", 200, true, null);
+			detail.AddColumn("producent_id", "towary", typeof(long));
+			detail.SetTableName("towary");
+			Assert.True(detail.Create());
+			master.SetConnection(Mother());
+			master.SetTable("producenci", "id", "zmiana", "stan");
+			master.SetSort("producenci.id");
+			master.AddColumn("id", "producenci", typeof(long));
+			master.AddColumn("producent", "producenci", typeof(string));
+			master.ShowColumn("producent", "Producent", 200, true, null);
+			master.AutoBindColumn("id", detail.Filters.Add(), "producent_id");
+			master.SetTableName("producenci");
+			Assert.True(master.Create());
+			form.Show();
+			Application.DoEvents();
+			try
+			{
+				string[] Goods() => detail.dataView.Cast<DataRowView>().Select(r => (string)r["nazwa"]).OrderBy(n => n).ToArray();
+				string[] Expected(int producer) => ((string)Sql("SELECT GROUP_CONCAT(nazwa ORDER BY nazwa SEPARATOR '|') FROM towary WHERE producent_id=" + producer + " AND " + Visible)).Split('|').OrderBy(n => n).ToArray();
+				Assert.Equal(Expected(1), Goods());
+				master.CurrentCell = new DataGridCell(1, 0);
+				Assert.Equal(Expected(2), Goods());
+			}
+			finally
+			{
+				master.Connection.DisposeAll();
+				detail.Connection.DisposeAll();
+				form.Close();
+			}
+		}
+
 		// L2/L3: a new row is allocated, filled (text with _ and %, a date) and deleted through
 		// Source, and the status locks keep a second Source out of an edited row.
 		[Fact]
