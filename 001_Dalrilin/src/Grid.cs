@@ -557,6 +557,7 @@ namespace Dalrilin
 			// Mono: pusta siatka psuje się, gdy widok znów dostaje wiersze, i nie odświeża się po sortowaniu
 			dataView.ListChanged+=delegate { if(VisibleRowCount==0 && DataSource!=null) { DataSource=null; DataSource=dataView; } Invalidate(); };
 			DataSource=dataView;
+			GridView.SetRowsHeight(this, TableStyle, RowHeight); // Mono: rows take RowHeight only from here
 
 			Filters=new FilterColection(dataView);
 
@@ -613,6 +614,7 @@ namespace Dalrilin
 			MakeSort();
 			SortAscent=!SortAscent;
 			MakeSort();//dwa razy bo dopiero za drugim wywolaniem jest ustawienie kolumn
+			GridView.SetRowsHeight(this, TableStyle, RowHeight); // Mono: the sorts above resize no row
 			if(Bo || !Sortable)
 			{
 				dataView.Sort="";
@@ -1275,6 +1277,7 @@ namespace Dalrilin
 				MakeSort();
 				SortAscent=!SortAscent;
 				MakeSort();//dwa razy bo dopiero za drugim wywolaniem jest ustawienie kolumn
+				GridView.SetRowsHeight(this, TableStyle, RowHeight); // Mono: the sorts above resize no row
 				if(Bo || !Sortable)
 				{
 					dataView.Sort="";

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Reflection;
 
 namespace Dalrilin
 {
@@ -216,12 +217,35 @@ if (!SortAscent) {
 sortExpression += " DESC";
 }
 this.dataView.Sort = sortExpression;
+SetRowsHeight(this, mStyle, RowHeight);
 this.Invalidate(); // Mono does not repaint the grid after a sort
 if (SortChanged != null)
 this.SortChanged(this, new EventArgs());
 } catch (Exception exc) {
 exc.Source = exc.Source;
 }
+}
+/// <summary>
+/// Mono's DataGrid asks no column style for a row height: a row takes the table style's
+/// PreferredRowHeight when it is created and keeps it through sorts and refreshes. So the rows that
+/// exist are given rowHeight + 1 (the row and its grid line, as the drag's grab zone counts them)
+/// through the grid's internal DataGridRows, and the style gives it to rows that come later. Mono
+/// also keeps the height in a public field: the rows below the first take it there, and the first
+/// row's Height then lays them all out once, not once a row. A rowHeight never set (0) leaves the
+/// heights alone.
+/// </summary>
+internal static void SetRowsHeight(DataGrid grid, DataGridTableStyle style, int rowHeight)
+{
+if (rowHeight < 1)
+return;
+style.PreferredRowHeight = rowHeight + 1;
+object[] rows = (object[])typeof(DataGrid).GetProperty("DataGridRows", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid, null);
+FieldInfo height = rows.Length > 0 ? rows[0].GetType().GetField("height") : null;
+for (int i = rows.Length - 1; i >= 0; i--)
+if (height != null && i > 0)
+height.SetValue(rows[i], rowHeight + 1);
+else
+rows[i].GetType().GetProperty("Height").SetValue(rows[i], rowHeight + 1, null);
 }
 protected override void OnMouseDown(MouseEventArgs e)
 {

@@ -33,9 +33,9 @@ namespace Nexo2PSS.Tests
 		};
 
 		// the example's grid over towary, shown in a form
-		static Grid ShownGrid()
+		static Grid ShownGrid(string prefs = null)
 		{
-			var grid = new Grid { Dock = DockStyle.Fill };
+			var grid = new Grid { Dock = DockStyle.Fill, RegisterPrefsPath = prefs };
 			var form = new Form { ClientSize = new Size(700, 300) };
 			form.Controls.Add(grid);
 			grid.SetConnection(Mother());
@@ -78,6 +78,29 @@ namespace Nexo2PSS.Tests
 			finally
 			{
 				Sql("UPDATE towary SET nazwa='" + name + "' WHERE id=2");
+				grid.Connection.DisposeAll();
+				grid.FindForm().Close();
+			}
+		}
+
+		// L1/L2: a row height stored as the drag stores it sizes the rows on the next Create, and
+		// ResetPrefs brings them back to the height from the fonts.
+		[Fact]
+		public void GridCreate_SizesRowsByStoredHeight_ResetPrefsRestores()
+		{
+			const string prefs = @"Software\Dalrilin\Nexo2PSS.Tests";
+			Microsoft.Win32.Registry.CurrentUser.CreateSubKey(prefs).SetValue("RowHeight", 40);
+			var grid = ShownGrid(prefs);
+			try
+			{
+				Assert.Equal(41, grid.GetCellBounds(0, 1).Height);
+				Assert.Equal(grid.GetCellBounds(0, 1).Bottom, grid.GetCellBounds(1, 1).Top);
+				grid.ResetPrefs();
+				Assert.InRange(grid.RowHeight, 1, 39);
+				Assert.Equal(grid.RowHeight + 1, grid.GetCellBounds(1, 1).Height);
+			}
+			finally
+			{
 				grid.Connection.DisposeAll();
 				grid.FindForm().Close();
 			}
