@@ -557,7 +557,7 @@ namespace Dalrilin
 			// Mono: pusta siatka psuje się, gdy widok znów dostaje wiersze, i nie odświeża się po sortowaniu
 			dataView.ListChanged+=delegate { if(VisibleRowCount==0 && DataSource!=null) { DataSource=null; DataSource=dataView; } Invalidate(); };
 			DataSource=dataView;
-			GridView.SetRowsHeight(this, TableStyle, RowHeight); // Mono: rows take RowHeight only from here
+			GridView.SetRowsHeight(this, TableStyle, RowHeight); // Mono sizes rows by the style, not the column styles
 
 			Filters=new FilterColection(dataView);
 
