@@ -452,6 +452,7 @@ namespace Dalrilin
 							Save.SetValue(c.Caption, (object)c.Width);
 						else
 							c.Width=(int)W;
+						Save.Close();
 					}
 
 
@@ -531,6 +532,7 @@ namespace Dalrilin
 					if(b)//musz sortowac
 						MakeSort();
 				}
+				Save.Close();
 			}
 
 			TableStyle.AllowSorting=false;
@@ -599,14 +601,14 @@ namespace Dalrilin
                 }
 				i++;
 			}
-			dataView.Sort="";
-			// Row height goes back to the value computed from fonts in Create.
-			RowHeight=DefRowHeight;
 			Boolean Bo=false;
 			if(dataView.Sort=="")
 			{
 				Bo=true;
 			}
+			dataView.Sort="";
+			// Row height goes back to the value computed from fonts in Create.
+			RowHeight=DefRowHeight;
 			// Flipping the direction twice leaves SortAscent as it was while calling MakeSort
 			// twice; the sort is cleared again afterwards if there was none before or sorting is
 			// disabled.
@@ -651,7 +653,8 @@ namespace Dalrilin
 				{
 					for(int j=0; j<dataView.Table.Rows.Count; j++)
 					{
-						if(Delete.Table.Rows[i].ItemArray[0].Equals(
+						if(dataView.Table.Rows[j].RowState!=DataRowState.Deleted
+							&& Delete.Table.Rows[i].ItemArray[0].Equals(
 							dataView.Table.Rows[j].ItemArray[0]))
 							dataView.Table.Rows[j].Delete();
 					}
@@ -662,9 +665,11 @@ namespace Dalrilin
 
 			DataView Changes=Connection.GetChanges();
 
-			// Returning here leaves DisableRefreshing set to true.
 			if(Changes.Table.Rows.Count<1)
+			{
+				DisableRefreshing=false;
 				return;
+			}
 				
 			DataView Temp=new DataView(dataView.Table.Clone());
 
@@ -778,6 +783,8 @@ namespace Dalrilin
 			{
 				e.Source=e.Source;
 				Refreshing=false;
+				this.ResumeLayout();
+				throw;
 			}
 			Refreshing=false;
 		}
@@ -843,6 +850,8 @@ namespace Dalrilin
 				{
 					MessageBox.Show("W tej chwili nie można dodać nowej pozycji",
 						"Blokada", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					Connection.RollbackTransaction();
+					Connection.DisableAutoSynchronization=false;
 					return;
 				}
 			}
@@ -887,6 +896,7 @@ namespace Dalrilin
 						}
 
 						ModifiedRowData=null;
+						Connection.DisableAutoSynchronization=false;
 						return;
 					}
 				}
@@ -898,6 +908,7 @@ namespace Dalrilin
 						Connection.CancelAllocateRow((long)TempNew[0]);
 					}
 					ModifiedRowData=null;
+					Connection.DisableAutoSynchronization=false;
 					return;
 				}
 			}
@@ -995,11 +1006,16 @@ namespace Dalrilin
 					if(Arg.res!=DialogResult.OK)
 					{
 						Connection.FreeRow((long)TempModified[0]);
+						Connection.DisableAutoSynchronization=false;
 						return;
 					}
 				}
 				else //nie ma jak obsluzyc
+				{
+					Connection.FreeRow((long)TempModified[0]);
+					Connection.DisableAutoSynchronization=false;
 					return;
+				}
 			}
 
 			if(AutomaticUpdate)
@@ -1140,6 +1156,7 @@ namespace Dalrilin
 				    RegistryKey Save=Registry.CurrentUser.CreateSubKey(RegisterPrefsPath);
 				    Save.SetValue("SortedColumn", SortedColumn);
 				    Save.SetValue("SortAscent", SortAscent);
+				    Save.Close();
 			    }
 				if(SortChanged!=null)
 					SortChanged(this, new EventArgs());
@@ -1229,7 +1246,7 @@ namespace Dalrilin
 		{
 			base.OnMouseUp (e);
 
-            if (SelectionChangeEvent != null)
+            if (SelectionChangeEvent != null && CurrentCell.RowNumber < dataView.Count)
                 SelectionChangeEvent(this, new RowEventArg(SelectedData()));
 
             RowResizeDrag = false;
@@ -1264,6 +1281,7 @@ namespace Dalrilin
 			    {
 				    RegistryKey Save=Registry.CurrentUser.CreateSubKey(RegisterPrefsPath);
 				    Save.SetValue("RowHeight", RowHeight);
+				    Save.Close();
 			    }
 
 				bool Bo=false;

@@ -329,9 +329,8 @@ SelectedRowsId.Add(CurrentRowIndex);
 }
 protected override void OnMouseUp(MouseEventArgs e)
 {
-// SelectedData reads the current row, so an empty grid throws on mouse-up when a handler is
-// attached.
-if ((SelectionChangeEvent != null))
+// SelectedData reads the current row, so a grid with no row under it signals nothing.
+if ((SelectionChangeEvent != null) && this.CurrentCell.RowNumber < this.dataView.Count)
 SelectionChangeEvent(this, new RowEventArg(this.SelectedData()));
 RowResizeDrag = false;
 RowResizePos = false;

@@ -341,8 +341,9 @@ namespace Dalrilin {
 			if(FiltrString!=null && FiltrString!="")
 				FiltrString+=" AND ";
 			FiltrString+=(DateStampField+">="+MyString(UpdateTime));
-			DataView result=GetDataView();
-			FiltrString=save_filtr;
+			DataView result;
+			try { result=GetDataView(); }
+			finally { FiltrString=save_filtr; }
 			return result;
 		}
 
@@ -355,9 +356,12 @@ namespace Dalrilin {
 				FiltrString+=" AND ";
 			FiltrString+=(DateStampField+">="+MyString(UpdateTime));
 			WithoutDeleted=false;	// separate deleted and not deleted rows
-			DataView result=GetDataView();
-			FiltrString=save_filtr;
-			WithoutDeleted=true;	// separate deleted and not deleted rows
+			DataView result;
+			try { result=GetDataView(); }
+			finally {
+				FiltrString=save_filtr;
+				WithoutDeleted=true;	// separate deleted and not deleted rows
+			}
 			return result;
 		}
 
@@ -607,8 +611,11 @@ namespace Dalrilin {
 			Object lu = GetObject("CheckForUpdate",UpdateString);
 			if(lu!=null && lu.GetType().ToString()=="System.DateTime")
 				DBlastupdate=(DateTime)lu;
-			else
+			else {
+				if(SyncBase!=null)
+					SyncBase.Start();
 				return;
+			}
 			
 			if(UpdateTime<=DBlastupdate) {
 				SourceChange(this,new EventArgs());
@@ -631,6 +638,7 @@ namespace Dalrilin {
 			}
 
 			UpdateString="SELECT ChangeDate FROM changedate WHERE TableName='"+TableName+"'";
+			DisposeAll();
 			SyncBase=new Timer();
 			SyncBase.Interval=Interval;
 			SyncBase.Tick+=new EventHandler(Synchronize);

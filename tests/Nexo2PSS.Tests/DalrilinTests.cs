@@ -74,10 +74,40 @@ namespace Nexo2PSS.Tests
 				Assert.Equal("Stół z innego klienta", grid.dataView.Table.Select("[towary.id]=2")[0]["nazwa"]);
 				grid.CurrentCell = new DataGridCell(2, 1);
 				Assert.Equal(2, grid.CurrentCell.RowNumber);
+
+				// after a reload (as an edit ends), a sync that only removes rows (two deleted by
+				// another client) leaves the grid signalling data source changes; one that finds no
+				// change date keeps the timer on
+				System.Threading.Thread.Sleep(1100);
+				grid.Connection.Synchronize(null, null);	// the sync time passes the update above
+				grid.RefreshSource();
+				int count = grid.dataView.Count, changes = 0;
+				grid.DataChangeEvent += (s, e) => changes++;
+				Sql("UPDATE towary SET status=2 WHERE id IN (3, 4)");
+				grid.Connection.Synchronize(null, null);
+				Assert.Equal(count - 2, grid.dataView.Count);
+				grid.DataSource = null;
+				grid.DataSource = grid.dataView;
+				Assert.NotEqual(0, changes);
+				Sql("DELETE FROM changedate WHERE TableName='towary'");
+				grid.Connection.Synchronize(null, null);
+				Assert.True(Get<Timer>(grid.Connection, "SyncBase").Enabled);
+
+				// a reload that the database refuses is reported to the caller
+				grid.Connection.FiltrString = "no_such_column=1";
+				Answer(f => { }, () => Assert.Throws<DalrilinException>(() => grid.RefreshSource()));
+				grid.Connection.FiltrString = null;
+
+				// a click on a grid that a filter has emptied signals no row
+				grid.SelectionChangeEvent += (s, e) => { };
+				grid.Filters.Add().FilterString = "[towary.id]=-1";
+				Call(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 30, 0));
 			}
 			finally
 			{
 				Sql("UPDATE towary SET nazwa='" + name + "' WHERE id=2");
+				Sql("UPDATE towary SET status=0 WHERE id IN (3, 4)");
+				Sql("INSERT IGNORE INTO changedate VALUES ('towary', NOW())");
 				grid.Connection.DisposeAll();
 				grid.FindForm().Close();
 			}
@@ -147,6 +177,31 @@ namespace Nexo2PSS.Tests
 				master.Connection.DisposeAll();
 				detail.Connection.DisposeAll();
 				form.Close();
+			}
+		}
+
+		// L3: an add or an edit that nothing handles (no details form, no handler) frees the row
+		// it locked and lets automatic synchronization run again.
+		[Fact]
+		public void GridRowEditing_Unhandled_FreesRowAndResumesSync()
+		{
+			var grid = ShownGrid();
+			grid.SetSyncInterval(60000);
+			var sync = Get<Timer>(grid.Connection, "SyncBase");
+			try
+			{
+				grid.AddRow();
+				Assert.True(sync.Enabled);
+				grid.CurrentCell = new DataGridCell(1, 1);
+				grid.ModifyRow();
+				Assert.True(sync.Enabled);
+				Assert.Equal((short)0, Sql("SELECT status FROM towary WHERE id=" + grid.SelectedData()[0]));
+			}
+			finally
+			{
+				Sql("UPDATE towary SET status=0 WHERE status=3");
+				grid.Connection.DisposeAll();
+				grid.FindForm().Close();
 			}
 		}
 
@@ -299,6 +354,11 @@ namespace Nexo2PSS.Tests
 			Get<TextBox>(view, "flowEdit").Text = "A";
 			Assert.Equal(3, view.CurrentRowIndex);
 			Assert.Equal("a", view[3, 1]);
+			// unbinding, then a click on a view with no row, with a selection handler attached
+			view.SelectionChangeEvent += (s, e) => { };
+			view.DataSource = null;
+			view.DataSource = new DataView(table) { RowFilter = "id<0" };
+			Call(view, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 30, 0));
 			form.Close();
 		}
 	}
