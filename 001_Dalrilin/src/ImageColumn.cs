@@ -165,8 +165,8 @@ namespace Dalrilin
             if (o != null && o != System.DBNull.Value)
             {
                 int ImageIndex = 0;
-                // Only Int16, Int32 and Int64 are accepted as image indexes. Any other type shows
-                // a message box on every paint of that cell and draws nothing more.
+                // Int16, Int32, Int64, Byte and Decimal are accepted as image indexes. Any other
+                // type shows a message box on every paint of that cell and draws nothing more.
                 switch (o.GetType().ToString())
                 {
                     case "System.Int16":
@@ -181,6 +181,10 @@ namespace Dalrilin
                         break;
                     default:
                         MessageBox.Show("Unknown type of number in ImageColumn");
+                    case "System.Byte":
+                    case "System.Decimal":
+                        ImageIndex = Convert.ToInt32(o);
+                        break;
                         return;
                 }
 

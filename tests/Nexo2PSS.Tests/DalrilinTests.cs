@@ -301,5 +301,46 @@ namespace Nexo2PSS.Tests
 			Assert.Equal("a", view[3, 1]);
 			form.Close();
 		}
+
+		// Paints row 0 of a column into a bitmap through its private paint method, with no currency
+		// manager, so the value is read from the owner's dataView.
+		static Bitmap PaintCell(DataGridColumnStyle column, string method)
+		{
+			new DataGridTableStyle().GridColumnStyles.Add(column);
+			var bitmap = new Bitmap(120, 20);
+			using (var g = Graphics.FromImage(bitmap))
+				Call(column, method, g, new Rectangle(0, 0, 120, 20), null, 0);
+			return bitmap;
+		}
+
+		static bool HasRed(Bitmap b) =>
+			Enumerable.Range(0, b.Width * b.Height).Select(i => b.GetPixel(i % b.Width, i / b.Width)).Any(p => p.R > 200 && p.G < 90 && p.B < 90);
+
+		static DataView Rows(Type type, object value, string format)
+		{
+			var table = new DataTable();
+			table.Columns.Add("v", type);
+			table.Columns.Add("f", typeof(string));
+			table.Rows.Add(value, format);
+			return new DataView(table);
+		}
+
+		// An image column over a byte or decimal field draws the image, with no message box.
+		[Fact]
+		public void ImageColumn_ByteOrDecimalIndex_DrawsImage()
+		{
+			var red = new Bitmap(16, 16);
+			using (var g = Graphics.FromImage(red))
+				g.Clear(Color.Red);
+			var images = new ImageList { ColorDepth = ColorDepth.Depth32Bit };
+			images.Images.Add(red);
+			foreach (var value in new object[] { (byte)0, 0m })
+			{
+				var column = new ImageColumn(new GridView { dataView = Rows(value.GetType(), value, "") }, images);
+				Bitmap cell = null;
+				Assert.Empty(Answer(f => { }, () => cell = PaintCell(column, "DrawImage")));
+				Assert.True(HasRed(cell));
+			}
+		}
 	}
 }
