@@ -209,9 +209,10 @@ namespace Dalrilin
                 exc.Source = exc.Source;
                 try
                 {
-                    // Falls back to reading the GridView's dataView directly by row and column
-                    // index. If that also throws, o stays null and only the background is drawn.
-                    o = gridview.dataView[RowNum][ListNumber];
+                    // Falls back to reading the owner's dataView (the Grid's, else the GridView's)
+                    // directly by row and column index. If that also throws, o stays null and only
+                    // the background is drawn.
+                    o = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {
@@ -231,7 +232,7 @@ namespace Dalrilin
                     // The format column holds text such as "Color={#FF0000FF} Style={bold,
                     // italic}". Any exception from here down is swallowed and leaves the defaults
                     // in place.
-                    string format = gridview.dataView[RowNum][FormatMappingName].ToString();
+                    string format = (grid != null ? grid.dataView : gridview.dataView)[RowNum][FormatMappingName].ToString();
                     string colorskey = "Color={";
                     if (format.Contains(colorskey))
                     {

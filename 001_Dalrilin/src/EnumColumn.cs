@@ -173,8 +173,7 @@ namespace Dalrilin
             }
             g.FillRectangle(backBrush, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
 
-            // Unlike TextColumn, the only fallback is the GridView data view; Grid's data view is
-            // never tried.
+            // The fallback reads the owner's data view, the Grid's or else the GridView's.
             object obj;
             try
             {
@@ -185,20 +184,20 @@ namespace Dalrilin
                 ex.Source = ex.Source;
                 try
                 {
-                    obj = gridview.dataView[RowNum][ListNumber];
+                    obj = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {
                     obj = null;
                 }
             }
-            // This parses the same Color and Style markup as TextColumn, read only from the
-            // GridView data view. Any parse failure is swallowed.
+            // This parses the same Color and Style markup as TextColumn, read from the owner's
+            // data view. Any parse failure is swallowed.
             if (!string.IsNullOrEmpty(FormatMappingName))
             {
                 try
                 {
-                    string strView = gridview.dataView[RowNum][FormatMappingName].ToString();
+                    string strView = (grid != null ? grid.dataView : gridview.dataView)[RowNum][FormatMappingName].ToString();
                     string refFormat = "Color={";
                     if (strView.Contains(refFormat))
                     {

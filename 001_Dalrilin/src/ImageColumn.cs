@@ -141,8 +141,8 @@ namespace Dalrilin
 
             try
             {
-                // If this read throws, only the GridView's dataView is tried next. With a Grid
-                // owner, that fallback throws and o becomes null.
+                // If this read throws, the owner's dataView (the Grid's, else the GridView's) is
+                // tried next; if that throws too, o becomes null.
                 o = GetColumnValueAtRow(Source, RowNum);
             }
             catch (Exception exc)  // Succede quando apre lo spazio bianco nel datagrid 
@@ -150,7 +150,7 @@ namespace Dalrilin
                 exc.Source = exc.Source;
                 try
                 {
-                    o = gridview.dataView[RowNum][ListNumber];
+                    o = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {

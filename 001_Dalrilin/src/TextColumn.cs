@@ -195,9 +195,8 @@ namespace Dalrilin
                 // colour was already parsed.
                 try
                 {
-                    // Only a GridView data view is read here; with a Grid the lookup throws and
-                    // the formatting is skipped.
-                    string strView = gridview.dataView[rowNum][FormatMappingName].ToString();
+                    // The owner's data view is read here, the Grid's or else the GridView's.
+                    string strView = (grid != null ? grid.dataView : gridview.dataView)[rowNum][FormatMappingName].ToString();
                     string refFormat = "Color={";
                     if (strView.Contains(refFormat))
                     {

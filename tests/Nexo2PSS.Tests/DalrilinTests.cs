@@ -325,6 +325,16 @@ namespace Nexo2PSS.Tests
 			return new DataView(table);
 		}
 
+		// A date column of a Grid reads its value and its format colour from the Grid's dataView.
+		[Fact]
+		public void GridDateColumn_PaintsValueInFormatColour()
+		{
+			var grid = new Grid { dataView = Rows(typeof(DateTime), new DateTime(2024, 5, 6), "Color={#FFFF0000} Style={bold}") };
+			new Form().Controls.Add(grid);
+			var column = new DateColumn(grid, new Font(FontFamily.GenericSansSerif, 12)) { FormatMappingName = "f", StringFormat = "yyyy-MM-dd" };
+			Assert.True(HasRed(PaintCell(column, "PrintDate")));
+		}
+
 		// An image column over a byte or decimal field draws the image, with no message box.
 		[Fact]
 		public void ImageColumn_ByteOrDecimalIndex_DrawsImage()
