@@ -238,10 +238,12 @@ namespace Dalrilin
                     {
                         int cStart = format.IndexOf(colorskey) + colorskey.Length;
                         int cEnd = format.IndexOf("}", cStart);
-                        // The hex value is parsed as a full 32-bit ARGB value, so the alpha byte
-                        // must be included. "#FF0000FF" gives opaque blue, while "0000FF" has
-                        // alpha 0 and draws invisible text.
-                        ptext = new SolidBrush(Color.FromArgb(System.Int32.Parse(format.Substring(cStart, cEnd - cStart).Trim().Replace("#", ""), System.Globalization.NumberStyles.HexNumber)));
+                        // Eight hex digits are a full ARGB value: "#FF0000FF" gives opaque blue.
+                        // Six digits carry no alpha byte, so "0000FF" is drawn opaque as well.
+                        string hex = format.Substring(cStart, cEnd - cStart).Trim().Replace("#", "");
+                        Color color = Color.FromArgb(System.Int32.Parse(hex, System.Globalization.NumberStyles.HexNumber));
+                        ptext.Dispose();
+                        ptext = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
                     }
                     string stylekey = "Style={";
                     // Color is applied before Style is parsed. If the Style block is missing, the

@@ -186,8 +186,8 @@ namespace Dalrilin
             }
 
             // The mapping column may hold "Color={#AARRGGBB}" and "Style={bold,italic,...}".
-            // Without an alpha byte, "#FF0000" parses to alpha 0 and the text is invisible. The
-            // style names are case-insensitive.
+            // Without an alpha byte, "#FF0000" gives an opaque colour. The style names are
+            // case-insensitive.
             if (!string.IsNullOrEmpty(FormatMappingName))
             {
                 // A missing Style block makes IndexOf return -1, so the search starts from the
@@ -202,7 +202,10 @@ namespace Dalrilin
                     {
                         int iIndFormat = strView.IndexOf(refFormat) + refFormat.Length;
                         int findFormat = strView.IndexOf("}", iIndFormat);
-                        foreBrush = new SolidBrush(Color.FromArgb(int.Parse(strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", ""), NumberStyles.HexNumber)));
+                        string hex = strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "");
+                        Color color = Color.FromArgb(int.Parse(hex, NumberStyles.HexNumber));
+                        foreBrush.Dispose();
+                        foreBrush = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
                     }
 
                     refFormat = "Style={";

@@ -325,6 +325,16 @@ namespace Nexo2PSS.Tests
 			return new DataView(table);
 		}
 
+		// A format colour written #RRGGBB paints the enum name in that colour.
+		[Fact]
+		public void EnumColumn_SixDigitFormatColour_PaintsVisibleText()
+		{
+			var view = new GridView { dataView = Rows(typeof(short), (short)0, "Color={#FF0000} Style={bold}") };
+			new Form().Controls.Add(view);
+			var column = new EnumColumn(view, new Font(FontFamily.GenericSansSerif, 12), new[] { "WWWWWW" }) { FormatMappingName = "f" };
+			Assert.True(HasRed(PaintCell(column, "PrintEnum")));
+		}
+
 		// A date column of a Grid reads its value and its format colour from the Grid's dataView.
 		[Fact]
 		public void GridDateColumn_PaintsValueInFormatColour()
