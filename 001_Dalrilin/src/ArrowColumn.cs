@@ -133,6 +133,7 @@ namespace Dalrilin
 
                 SolidBrush solidbrush = new SolidBrush(Color.Black);
                 g.FillPolygon(solidbrush, points);
+                solidbrush.Dispose();
             }
             else
             {
@@ -148,6 +149,7 @@ namespace Dalrilin
 
                 g.FillRectangle(b, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
             }
+            b.Dispose();
         }
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
         {

@@ -122,6 +122,7 @@ namespace Dalrilin
             }
 
             g.FillRectangle(pback, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            pback.Dispose();
 
             // Prepare objecet to print
             object o;
@@ -169,6 +170,7 @@ namespace Dalrilin
                     {
                         int cStart = format.IndexOf(colorskey) + colorskey.Length;
                         int cEnd = format.IndexOf("}", cStart);
+                        ptext.Dispose();
                         ptext = new SolidBrush(Color.FromArgb(System.Int32.Parse(format.Substring(cStart, cEnd - cStart).Trim().Replace("#", ""), System.Globalization.NumberStyles.HexNumber)));
                     }
                     string stylekey = "Style={";
@@ -205,11 +207,12 @@ namespace Dalrilin
                 // than the row and starts 1 pixel down.
                 RectangleF Rect = new RectangleF(Bounds.X + (Bounds.Width - this.CellPadding) / 2 - 10, Bounds.Y + 1, 20, Bounds.Height - 3);
 
-                g.DrawRectangle(new Pen(Color.Black), Rect.X, Rect.Y, Rect.Width, Rect.Height);
-                // The fill is painted after the outline at the same size, so it covers the
-                // outline's top and left edges.
+                // The fill is painted before the outline, so all four edges of the outline show.
                 g.FillRectangle(pcol, Rect.X, Rect.Y, Rect.Width, Rect.Height);
+                pcol.Dispose();
+                g.DrawRectangle(Pens.Black, Rect.X, Rect.Y, Rect.Width, Rect.Height);
             }
+            ptext.Dispose();
         }
 
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
@@ -234,11 +237,13 @@ namespace Dalrilin
                 Width = MinWidth;
             if (grid != null)
                 if (grid.RegisterPrefsPath != null && grid.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
             if (gridview != null)
                 if (gridview.RegisterPrefsPath != null && gridview.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
         }
 

@@ -45,7 +45,9 @@ namespace Dalrilin
             this.grid = grid;
             // Measures a fixed ten-character date-shaped sample in the column font, so the
             // preferred size is the same for every row whatever the actual values are.
-            SizeF dim = Graphics.FromHwnd(this.grid.FindForm().Handle).MeasureString("9999-99-99", ColumnFont);
+            SizeF dim;
+            using (Graphics g = Graphics.FromHwnd(this.grid.FindForm().Handle))
+                dim = g.MeasureString("9999-99-99", ColumnFont);
             // Two extra pixels of width are added to the measured text. Measurement truncates, so
             // 61.7 x 13.2 becomes a 63 x 13 preferred size.
             colsize = new Size((int)dim.Width + 2, (int)dim.Height);
@@ -66,7 +68,9 @@ namespace Dalrilin
             // gridview is set, and every later branch tests grid first.
             ColumnFont = font;
             this.gridview = grid;
-            SizeF dim = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString("9999-99-99", ColumnFont);
+            SizeF dim;
+            using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                dim = g.MeasureString("9999-99-99", ColumnFont);
             colsize = new Size((int)dim.Width + 2, (int)dim.Height);
             this.WidthChanged += new EventHandler(CheckWidth);
             this.HeaderTextChanged += new EventHandler(CalcMinWidth);
@@ -196,6 +200,7 @@ namespace Dalrilin
             // The background is filled before the value is read, so a null, DBNull or unreadable
             // value still leaves a painted empty cell.
             g.FillRectangle(pback, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            pback.Dispose();
 
             // Prepare objecet to print
             object o;
@@ -293,6 +298,7 @@ namespace Dalrilin
                 // The text rectangle is shifted right by CellPadding and narrowed by the same
                 // amount, so padding applies to the left edge only.
                 RectangleF Rect = new RectangleF((float)(Bounds.X + CellPadding), (float)(Bounds.Y), (float)(Bounds.Width - CellPadding), Bounds.Height);
+                Font font = fs != FontStyle.Regular ? new Font(ColumnFont, fs) : ColumnFont;
 
                 if (grid != null && grid.ColumnPaintCtrl != null)
                 {
@@ -301,7 +307,7 @@ namespace Dalrilin
                     Grid.ColumnPaintCtrlArgs e = new Grid.ColumnPaintCtrlArgs();
                     e.strval = str;
                     if (fs != FontStyle.Regular)
-                        e.font = new Font(ColumnFont, fs);
+                        e.font = font;
                     else
                         e.font = ColumnFont;
                     e.draw = ptext;
@@ -319,13 +325,15 @@ namespace Dalrilin
                     if (issel)
                         e.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     g.DrawString(e.strval, e.font, e.draw, Rect, e.format);
+                    if (issel)
+                        e.draw.Dispose();
                 }
                 else if (gridview != null && gridview.ColumnPaintCtrl != null)
                 {
                     GridView.ColumnPaintCtrlArgs e = new GridView.ColumnPaintCtrlArgs();
                     e.strval = str;
                     if (fs != FontStyle.Regular)
-                        e.font = new Font(ColumnFont, fs);
+                        e.font = font;
                     else
                         e.font = ColumnFont;
                     e.draw = ptext;
@@ -339,12 +347,18 @@ namespace Dalrilin
                     if (issel)
                         e.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     g.DrawString(e.strval, e.font, e.draw, Rect, e.format);
+                    if (issel)
+                        e.draw.Dispose();
                 }
                 else
                 {
-                    g.DrawString(str, fs != FontStyle.Regular ? new Font(ColumnFont, fs) : ColumnFont, ptext, Rect, strformat);
+                    g.DrawString(str, font, ptext, Rect, strformat);
                 }
+                if (font != ColumnFont)
+                    font.Dispose();
+                strformat.Dispose();
             }
+            ptext.Dispose();
         }
 
         // Paint method
@@ -390,11 +404,13 @@ namespace Dalrilin
                 Width = MinWidth;
             if (grid != null)
                 if (grid.RegisterPrefsPath != null && grid.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
             if (gridview != null)
                 if (gridview.RegisterPrefsPath != null && gridview.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
         }
 
@@ -402,9 +418,11 @@ namespace Dalrilin
         {
             SizeF size;
             if (grid != null)
-                size = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, ColumnFont);
             else if (gridview != null)
-                size = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, ColumnFont);
             else
                 size = new SizeF(20, 12);
             // The floor is 20 pixels, so a short or empty header still leaves a usable column.

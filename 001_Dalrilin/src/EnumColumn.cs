@@ -62,6 +62,7 @@ namespace Dalrilin
                 if (iMaxWidth < (int)textSize.Width) iMaxWidth = (int)textSize.Width;
                 if (iMaxHeight < (int)textSize.Height) iMaxHeight = (int)textSize.Height;
             }
+            g.Dispose();
             if (iMaxWidth < 10) iMaxWidth = 10;
             if (this.grid != null)
             {
@@ -92,6 +93,7 @@ namespace Dalrilin
                 if (iMaxWidth < (int)textSize.Width) iMaxWidth = (int)textSize.Width;
                 if (iMaxHeight < (int)textSize.Height) iMaxHeight = (int)textSize.Height;
             }
+            g.Dispose();
             if (iMaxWidth < 10) iMaxWidth = 10;
             if (gridview.Height < iMaxHeight) gridview.Height = iMaxHeight;
             colsize = new Size(iMaxWidth + 2, gridview.Height);
@@ -172,6 +174,7 @@ namespace Dalrilin
                 }
             }
             g.FillRectangle(backBrush, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            backBrush.Dispose();
 
             // The fallback reads the owner's data view, the Grid's or else the GridView's.
             object obj;
@@ -256,6 +259,7 @@ namespace Dalrilin
                     StringFormat format = new StringFormat();
                     format.Alignment = StringAlignment;
                     RectangleF InflatedBounds = new RectangleF(Bounds.X + CellPadding, Bounds.Y, Bounds.Width - CellPadding, Bounds.Height);
+                    Font font = style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style);
 
                     if (grid != null && grid.ColumnPaintCtrl != null)
                     {
@@ -267,7 +271,7 @@ namespace Dalrilin
                         }
                         else
                         {
-                            ce.font = new Font(ColumnFont, style);
+                            ce.font = font;
                         }
                         ce.draw = foreBrush;
                         ce.format = format;
@@ -282,6 +286,10 @@ namespace Dalrilin
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                        if (flag)
+                        {
+                            ce.draw.Dispose();
+                        }
                     }
                     else if (gridview != null && gridview.ColumnPaintCtrl != null)
                     {
@@ -293,7 +301,7 @@ namespace Dalrilin
                         }
                         else
                         {
-                            ce.font = new Font(ColumnFont, style);
+                            ce.font = font;
                         }
                         ce.draw = foreBrush;
                         ce.format = format;
@@ -306,13 +314,23 @@ namespace Dalrilin
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                        if (flag)
+                        {
+                            ce.draw.Dispose();
+                        }
                     }
                     else
                     {
-                        g.DrawString(strval, style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style), foreBrush, InflatedBounds, format);
+                        g.DrawString(strval, font, foreBrush, InflatedBounds, format);
                     }
+                    if (font != ColumnFont)
+                    {
+                        font.Dispose();
+                    }
+                    format.Dispose();
                 }
             }
+            foreBrush.Dispose();
         }
 
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
@@ -342,14 +360,20 @@ namespace Dalrilin
             {
                 if ((grid.RegisterPrefsPath != null) && (grid.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
             if (gridview != null)
             {
                 if ((gridview.RegisterPrefsPath != null) && (gridview.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
         }
@@ -362,11 +386,17 @@ namespace Dalrilin
             SizeF textSize;
             if (grid != null)
             {
-                textSize = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else if (gridview != null)
             {
-                textSize = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else
             {

@@ -135,6 +135,8 @@ namespace Dalrilin
             }
 
             g.FillRectangle(pback, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            ptext.Dispose();
+            pback.Dispose();
 
             // Prepare objecet to print
             object o;
@@ -179,12 +181,12 @@ namespace Dalrilin
                         // An Int64 is cast down to int before the range check.
                         ImageIndex = (int)(long)o;
                         break;
-                    default:
-                        MessageBox.Show("Unknown type of number in ImageColumn");
                     case "System.Byte":
                     case "System.Decimal":
                         ImageIndex = Convert.ToInt32(o);
                         break;
+                    default:
+                        MessageBox.Show("Unknown type of number in ImageColumn");
                         return;
                 }
 
@@ -237,9 +239,9 @@ namespace Dalrilin
                             dx = sx + sw - dw;
                         }
 
-                    // Drawn at the image's own size. The width and height given here only limit
-                    // the area, so large images are never scaled down.
-                    g.DrawImageUnscaled(Images.Images[ImageIndex], dx, dy, dw, dh);
+                    // Drawn at the image's own size and clipped to the width and height worked
+                    // out above, so large images are cut, never scaled down.
+                    g.DrawImageUnscaledAndClipped(Images.Images[ImageIndex], new Rectangle(dx, dy, dw, dh));
 
                 }
             }
@@ -266,11 +268,13 @@ namespace Dalrilin
                 Width = MinWidth;
             if (grid != null)
                 if (grid.RegisterPrefsPath != null && grid.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
             if (gridview != null)
                 if (gridview.RegisterPrefsPath != null && gridview.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
         }
 
@@ -278,9 +282,11 @@ namespace Dalrilin
         {
             SizeF size;
             if (grid != null)
-                size = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, grid.Font);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, grid.Font);
             else if (gridview != null)
-                size = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, gridview.Font);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, gridview.Font);
             else
                 size = new SizeF(20, 12);
             if (size.Width < 20)

@@ -150,12 +150,15 @@ namespace Dalrilin
                 DataGridDisableCell(this, e);
                 if (e.EnableValue)
                 {
+                    foreBrush.Dispose();
+                    backBrush.Dispose();
                     foreBrush = new SolidBrush(EditForeColor);
                     backBrush = new SolidBrush(EditBackColor);
                 }
             }
 
             g.FillRectangle(backBrush, bounds.X, bounds.Y, bounds.Width, bounds.Height);
+            backBrush.Dispose();
 
             object obj;
             // Value lookup falls back from the currency manager to Grid's data view, then
@@ -246,6 +249,7 @@ namespace Dalrilin
                 format.Alignment = StringAlignment;
                 // Text starts CellPadding pixels in, and the width shrinks by the same amount.
                 RectangleF InflatedBounds = new RectangleF(bounds.X + CellPadding, bounds.Y, bounds.Width - +CellPadding, bounds.Height);
+                Font font = style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style);
                 if (grid != null && grid.ColumnPaintCtrl != null)
                 {
                     Dalrilin.Grid.ColumnPaintCtrlArgs ce = new Grid.ColumnPaintCtrlArgs();
@@ -256,7 +260,7 @@ namespace Dalrilin
                     }
                     else
                     {
-                        ce.font = new Font(ColumnFont, style);
+                        ce.font = font;
                     }
                     ce.draw = foreBrush;
                     ce.format = format;
@@ -272,6 +276,10 @@ namespace Dalrilin
                         ce.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     }
                     g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                    if (flag)
+                    {
+                        ce.draw.Dispose();
+                    }
                 }
                 else if (gridview != null && gridview.ColumnPaintCtrl != null)
                 {
@@ -283,7 +291,7 @@ namespace Dalrilin
                     }
                     else
                     {
-                        ce.font = new Font(ColumnFont, style);
+                        ce.font = font;
                     }
                     ce.draw = foreBrush;
                     ce.format = format;
@@ -296,12 +304,22 @@ namespace Dalrilin
                         ce.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     }
                     g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                    if (flag)
+                    {
+                        ce.draw.Dispose();
+                    }
                 }
                 else
                 {
-                    g.DrawString(strval, style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style), foreBrush, InflatedBounds, format);
+                    g.DrawString(strval, font, foreBrush, InflatedBounds, format);
                 }
+                if (font != ColumnFont)
+                {
+                    font.Dispose();
+                }
+                format.Dispose();
             }
+            foreBrush.Dispose();
         }
 
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
@@ -331,14 +349,20 @@ namespace Dalrilin
             {
                 if ((grid.RegisterPrefsPath != null) && (grid.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
             if (gridview != null)
             {
                 if ((gridview.RegisterPrefsPath != null) && (gridview.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
         }
@@ -351,11 +375,17 @@ namespace Dalrilin
             SizeF textSize;
             if (grid != null)
             {
-                textSize = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else if (gridview != null)
             {
-                textSize = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else
             {
