@@ -45,7 +45,9 @@ namespace Dalrilin
             this.grid = grid;
             // Measures a fixed ten-character date-shaped sample in the column font, so the
             // preferred size is the same for every row whatever the actual values are.
-            SizeF dim = Graphics.FromHwnd(this.grid.FindForm().Handle).MeasureString("9999-99-99", ColumnFont);
+            SizeF dim;
+            using (Graphics g = Graphics.FromHwnd(this.grid.FindForm().Handle))
+                dim = g.MeasureString("9999-99-99", ColumnFont);
             // Two extra pixels of width are added to the measured text. Measurement truncates, so
             // 61.7 x 13.2 becomes a 63 x 13 preferred size.
             colsize = new Size((int)dim.Width + 2, (int)dim.Height);
@@ -66,7 +68,9 @@ namespace Dalrilin
             // gridview is set, and every later branch tests grid first.
             ColumnFont = font;
             this.gridview = grid;
-            SizeF dim = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString("9999-99-99", ColumnFont);
+            SizeF dim;
+            using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                dim = g.MeasureString("9999-99-99", ColumnFont);
             colsize = new Size((int)dim.Width + 2, (int)dim.Height);
             this.WidthChanged += new EventHandler(CheckWidth);
             this.HeaderTextChanged += new EventHandler(CalcMinWidth);
@@ -196,6 +200,7 @@ namespace Dalrilin
             // The background is filled before the value is read, so a null, DBNull or unreadable
             // value still leaves a painted empty cell.
             g.FillRectangle(pback, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            pback.Dispose();
 
             // Prepare objecet to print
             object o;
@@ -209,9 +214,10 @@ namespace Dalrilin
                 exc.Source = exc.Source;
                 try
                 {
-                    // Falls back to reading the GridView's dataView directly by row and column
-                    // index. If that also throws, o stays null and only the background is drawn.
-                    o = gridview.dataView[RowNum][ListNumber];
+                    // Falls back to reading the owner's dataView (the Grid's, else the GridView's)
+                    // directly by row and column index. If that also throws, o stays null and only
+                    // the background is drawn.
+                    o = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {
@@ -231,16 +237,18 @@ namespace Dalrilin
                     // The format column holds text such as "Color={#FF0000FF} Style={bold,
                     // italic}". Any exception from here down is swallowed and leaves the defaults
                     // in place.
-                    string format = gridview.dataView[RowNum][FormatMappingName].ToString();
+                    string format = (grid != null ? grid.dataView : gridview.dataView)[RowNum][FormatMappingName].ToString();
                     string colorskey = "Color={";
                     if (format.Contains(colorskey))
                     {
                         int cStart = format.IndexOf(colorskey) + colorskey.Length;
                         int cEnd = format.IndexOf("}", cStart);
-                        // The hex value is parsed as a full 32-bit ARGB value, so the alpha byte
-                        // must be included. "#FF0000FF" gives opaque blue, while "0000FF" has
-                        // alpha 0 and draws invisible text.
-                        ptext = new SolidBrush(Color.FromArgb(System.Int32.Parse(format.Substring(cStart, cEnd - cStart).Trim().Replace("#", ""), System.Globalization.NumberStyles.HexNumber)));
+                        // Eight hex digits are a full ARGB value: "#FF0000FF" gives opaque blue.
+                        // Six digits carry no alpha byte, so "0000FF" is drawn opaque as well.
+                        string hex = format.Substring(cStart, cEnd - cStart).Trim().Replace("#", "");
+                        Color color = Color.FromArgb(System.Int32.Parse(hex, System.Globalization.NumberStyles.HexNumber));
+                        ptext.Dispose();
+                        ptext = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
                     }
                     string stylekey = "Style={";
                     // Color is applied before Style is parsed. If the Style block is missing, the
@@ -290,6 +298,7 @@ namespace Dalrilin
                 // The text rectangle is shifted right by CellPadding and narrowed by the same
                 // amount, so padding applies to the left edge only.
                 RectangleF Rect = new RectangleF((float)(Bounds.X + CellPadding), (float)(Bounds.Y), (float)(Bounds.Width - CellPadding), Bounds.Height);
+                Font font = fs != FontStyle.Regular ? new Font(ColumnFont, fs) : ColumnFont;
 
                 if (grid != null && grid.ColumnPaintCtrl != null)
                 {
@@ -298,7 +307,7 @@ namespace Dalrilin
                     Grid.ColumnPaintCtrlArgs e = new Grid.ColumnPaintCtrlArgs();
                     e.strval = str;
                     if (fs != FontStyle.Regular)
-                        e.font = new Font(ColumnFont, fs);
+                        e.font = font;
                     else
                         e.font = ColumnFont;
                     e.draw = ptext;
@@ -316,13 +325,15 @@ namespace Dalrilin
                     if (issel)
                         e.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     g.DrawString(e.strval, e.font, e.draw, Rect, e.format);
+                    if (issel)
+                        e.draw.Dispose();
                 }
                 else if (gridview != null && gridview.ColumnPaintCtrl != null)
                 {
                     GridView.ColumnPaintCtrlArgs e = new GridView.ColumnPaintCtrlArgs();
                     e.strval = str;
                     if (fs != FontStyle.Regular)
-                        e.font = new Font(ColumnFont, fs);
+                        e.font = font;
                     else
                         e.font = ColumnFont;
                     e.draw = ptext;
@@ -336,12 +347,18 @@ namespace Dalrilin
                     if (issel)
                         e.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     g.DrawString(e.strval, e.font, e.draw, Rect, e.format);
+                    if (issel)
+                        e.draw.Dispose();
                 }
                 else
                 {
-                    g.DrawString(str, fs != FontStyle.Regular ? new Font(ColumnFont, fs) : ColumnFont, ptext, Rect, strformat);
+                    g.DrawString(str, font, ptext, Rect, strformat);
                 }
+                if (font != ColumnFont)
+                    font.Dispose();
+                strformat.Dispose();
             }
+            ptext.Dispose();
         }
 
         // Paint method
@@ -387,11 +404,13 @@ namespace Dalrilin
                 Width = MinWidth;
             if (grid != null)
                 if (grid.RegisterPrefsPath != null && grid.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
             if (gridview != null)
                 if (gridview.RegisterPrefsPath != null && gridview.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
         }
 
@@ -399,9 +418,11 @@ namespace Dalrilin
         {
             SizeF size;
             if (grid != null)
-                size = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, ColumnFont);
             else if (gridview != null)
-                size = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, ColumnFont);
             else
                 size = new SizeF(20, 12);
             // The floor is 20 pixels, so a short or empty header still leaves a usable column.

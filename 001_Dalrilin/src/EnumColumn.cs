@@ -62,6 +62,7 @@ namespace Dalrilin
                 if (iMaxWidth < (int)textSize.Width) iMaxWidth = (int)textSize.Width;
                 if (iMaxHeight < (int)textSize.Height) iMaxHeight = (int)textSize.Height;
             }
+            g.Dispose();
             if (iMaxWidth < 10) iMaxWidth = 10;
             if (this.grid != null)
             {
@@ -92,6 +93,7 @@ namespace Dalrilin
                 if (iMaxWidth < (int)textSize.Width) iMaxWidth = (int)textSize.Width;
                 if (iMaxHeight < (int)textSize.Height) iMaxHeight = (int)textSize.Height;
             }
+            g.Dispose();
             if (iMaxWidth < 10) iMaxWidth = 10;
             if (gridview.Height < iMaxHeight) gridview.Height = iMaxHeight;
             colsize = new Size(iMaxWidth + 2, gridview.Height);
@@ -172,9 +174,9 @@ namespace Dalrilin
                 }
             }
             g.FillRectangle(backBrush, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            backBrush.Dispose();
 
-            // Unlike TextColumn, the only fallback is the GridView data view; Grid's data view is
-            // never tried.
+            // The fallback reads the owner's data view, the Grid's or else the GridView's.
             object obj;
             try
             {
@@ -185,26 +187,30 @@ namespace Dalrilin
                 ex.Source = ex.Source;
                 try
                 {
-                    obj = gridview.dataView[RowNum][ListNumber];
+                    obj = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {
                     obj = null;
                 }
             }
-            // This parses the same Color and Style markup as TextColumn, read only from the
-            // GridView data view. Any parse failure is swallowed.
+            // This parses the same Color and Style markup as TextColumn, read from the owner's
+            // data view. Any parse failure is swallowed.
             if (!string.IsNullOrEmpty(FormatMappingName))
             {
                 try
                 {
-                    string strView = gridview.dataView[RowNum][FormatMappingName].ToString();
+                    string strView = (grid != null ? grid.dataView : gridview.dataView)[RowNum][FormatMappingName].ToString();
                     string refFormat = "Color={";
                     if (strView.Contains(refFormat))
                     {
                         int iIndFormat = strView.IndexOf(refFormat) + refFormat.Length;
                         int findFormat = strView.IndexOf("}", iIndFormat);
-                        foreBrush = new SolidBrush(Color.FromArgb(int.Parse(strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", ""), NumberStyles.HexNumber)));
+                        string hex = strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "");
+                        // Six digits (RRGGBB) carry no alpha byte and give an opaque colour.
+                        Color color = Color.FromArgb(int.Parse(hex, NumberStyles.HexNumber));
+                        foreBrush.Dispose();
+                        foreBrush = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
                     }
 
                     refFormat = "Style={";
@@ -253,6 +259,7 @@ namespace Dalrilin
                     StringFormat format = new StringFormat();
                     format.Alignment = StringAlignment;
                     RectangleF InflatedBounds = new RectangleF(Bounds.X + CellPadding, Bounds.Y, Bounds.Width - CellPadding, Bounds.Height);
+                    Font font = style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style);
 
                     if (grid != null && grid.ColumnPaintCtrl != null)
                     {
@@ -264,7 +271,7 @@ namespace Dalrilin
                         }
                         else
                         {
-                            ce.font = new Font(ColumnFont, style);
+                            ce.font = font;
                         }
                         ce.draw = foreBrush;
                         ce.format = format;
@@ -279,6 +286,10 @@ namespace Dalrilin
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                        if (flag)
+                        {
+                            ce.draw.Dispose();
+                        }
                     }
                     else if (gridview != null && gridview.ColumnPaintCtrl != null)
                     {
@@ -290,7 +301,7 @@ namespace Dalrilin
                         }
                         else
                         {
-                            ce.font = new Font(ColumnFont, style);
+                            ce.font = font;
                         }
                         ce.draw = foreBrush;
                         ce.format = format;
@@ -303,13 +314,23 @@ namespace Dalrilin
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
+                        if (flag)
+                        {
+                            ce.draw.Dispose();
+                        }
                     }
                     else
                     {
-                        g.DrawString(strval, style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style), foreBrush, InflatedBounds, format);
+                        g.DrawString(strval, font, foreBrush, InflatedBounds, format);
                     }
+                    if (font != ColumnFont)
+                    {
+                        font.Dispose();
+                    }
+                    format.Dispose();
                 }
             }
+            foreBrush.Dispose();
         }
 
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
@@ -339,14 +360,20 @@ namespace Dalrilin
             {
                 if ((grid.RegisterPrefsPath != null) && (grid.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
             if (gridview != null)
             {
                 if ((gridview.RegisterPrefsPath != null) && (gridview.RegisterPrefsPath != ""))
                 {
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                    {
+                        key.SetValue(HeaderText, Width);
+                    }
                 }
             }
         }
@@ -359,11 +386,17 @@ namespace Dalrilin
             SizeF textSize;
             if (grid != null)
             {
-                textSize = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else if (gridview != null)
             {
-                textSize = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, ColumnFont);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                {
+                    textSize = g.MeasureString(HeaderText, ColumnFont);
+                }
             }
             else
             {

@@ -135,14 +135,16 @@ namespace Dalrilin
             }
 
             g.FillRectangle(pback, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            ptext.Dispose();
+            pback.Dispose();
 
             // Prepare objecet to print
             object o;
 
             try
             {
-                // If this read throws, only the GridView's dataView is tried next. With a Grid
-                // owner, that fallback throws and o becomes null.
+                // If this read throws, the owner's dataView (the Grid's, else the GridView's) is
+                // tried next; if that throws too, o becomes null.
                 o = GetColumnValueAtRow(Source, RowNum);
             }
             catch (Exception exc)  // Succede quando apre lo spazio bianco nel datagrid 
@@ -150,7 +152,7 @@ namespace Dalrilin
                 exc.Source = exc.Source;
                 try
                 {
-                    o = gridview.dataView[RowNum][ListNumber];
+                    o = (grid != null ? grid.dataView : gridview.dataView)[RowNum][ListNumber];
                 }
                 catch
                 {
@@ -165,8 +167,8 @@ namespace Dalrilin
             if (o != null && o != System.DBNull.Value)
             {
                 int ImageIndex = 0;
-                // Only Int16, Int32 and Int64 are accepted as image indexes. Any other type shows
-                // a message box on every paint of that cell and draws nothing more.
+                // Int16, Int32, Int64, Byte and Decimal are accepted as image indexes. Any other
+                // type shows a message box on every paint of that cell and draws nothing more.
                 switch (o.GetType().ToString())
                 {
                     case "System.Int16":
@@ -178,6 +180,10 @@ namespace Dalrilin
                     case "System.Int64":
                         // An Int64 is cast down to int before the range check.
                         ImageIndex = (int)(long)o;
+                        break;
+                    case "System.Byte":
+                    case "System.Decimal":
+                        ImageIndex = Convert.ToInt32(o);
                         break;
                     default:
                         MessageBox.Show("Unknown type of number in ImageColumn");
@@ -233,9 +239,9 @@ namespace Dalrilin
                             dx = sx + sw - dw;
                         }
 
-                    // Drawn at the image's own size. The width and height given here only limit
-                    // the area, so large images are never scaled down.
-                    g.DrawImageUnscaled(Images.Images[ImageIndex], dx, dy, dw, dh);
+                    // Drawn at the image's own size and clipped to the width and height worked
+                    // out above, so large images are cut, never scaled down.
+                    g.DrawImageUnscaledAndClipped(Images.Images[ImageIndex], new Rectangle(dx, dy, dw, dh));
 
                 }
             }
@@ -262,11 +268,13 @@ namespace Dalrilin
                 Width = MinWidth;
             if (grid != null)
                 if (grid.RegisterPrefsPath != null && grid.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(grid.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
             if (gridview != null)
                 if (gridview.RegisterPrefsPath != null && gridview.RegisterPrefsPath != "")
-                    Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath).SetValue(HeaderText, Width);
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(gridview.RegisterPrefsPath))
+                        key.SetValue(HeaderText, Width);
 
         }
 
@@ -274,9 +282,11 @@ namespace Dalrilin
         {
             SizeF size;
             if (grid != null)
-                size = Graphics.FromHwnd(grid.FindForm().Handle).MeasureString(HeaderText, grid.Font);
+                using (Graphics g = Graphics.FromHwnd(grid.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, grid.Font);
             else if (gridview != null)
-                size = Graphics.FromHwnd(gridview.FindForm().Handle).MeasureString(HeaderText, gridview.Font);
+                using (Graphics g = Graphics.FromHwnd(gridview.FindForm().Handle))
+                    size = g.MeasureString(HeaderText, gridview.Font);
             else
                 size = new SizeF(20, 12);
             if (size.Width < 20)

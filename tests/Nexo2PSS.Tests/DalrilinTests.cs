@@ -361,5 +361,66 @@ namespace Nexo2PSS.Tests
 			Call(view, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 30, 0));
 			form.Close();
 		}
+
+		// Paints row 0 of a column into a bitmap through its private paint method, with no currency
+		// manager, so the value is read from the owner's dataView.
+		static Bitmap PaintCell(DataGridColumnStyle column, string method)
+		{
+			new DataGridTableStyle().GridColumnStyles.Add(column);
+			var bitmap = new Bitmap(120, 20);
+			using (var g = Graphics.FromImage(bitmap))
+				Call(column, method, g, new Rectangle(0, 0, 120, 20), null, 0);
+			return bitmap;
+		}
+
+		static bool HasRed(Bitmap b) =>
+			Enumerable.Range(0, b.Width * b.Height).Select(i => b.GetPixel(i % b.Width, i / b.Width)).Any(p => p.R > 200 && p.G < 90 && p.B < 90);
+
+		static DataView Rows(Type type, object value, string format)
+		{
+			var table = new DataTable();
+			table.Columns.Add("v", type);
+			table.Columns.Add("f", typeof(string));
+			table.Rows.Add(value, format);
+			return new DataView(table);
+		}
+
+		// A format colour written #RRGGBB paints the enum name in that colour.
+		[Fact]
+		public void EnumColumn_SixDigitFormatColour_PaintsVisibleText()
+		{
+			var view = new GridView { dataView = Rows(typeof(short), (short)0, "Color={#FF0000} Style={bold}") };
+			new Form().Controls.Add(view);
+			var column = new EnumColumn(view, new Font(FontFamily.GenericSansSerif, 12), new[] { "WWWWWW" }) { FormatMappingName = "f" };
+			Assert.True(HasRed(PaintCell(column, "PrintEnum")));
+		}
+
+		// A date column of a Grid reads its value and its format colour from the Grid's dataView.
+		[Fact]
+		public void GridDateColumn_PaintsValueInFormatColour()
+		{
+			var grid = new Grid { dataView = Rows(typeof(DateTime), new DateTime(2024, 5, 6), "Color={#FFFF0000} Style={bold}") };
+			new Form().Controls.Add(grid);
+			var column = new DateColumn(grid, new Font(FontFamily.GenericSansSerif, 12)) { FormatMappingName = "f", StringFormat = "yyyy-MM-dd" };
+			Assert.True(HasRed(PaintCell(column, "PrintDate")));
+		}
+
+		// An image column over a byte or decimal field draws the image, with no message box.
+		[Fact]
+		public void ImageColumn_ByteOrDecimalIndex_DrawsImage()
+		{
+			var red = new Bitmap(16, 16);
+			using (var g = Graphics.FromImage(red))
+				g.Clear(Color.Red);
+			var images = new ImageList { ColorDepth = ColorDepth.Depth32Bit };
+			images.Images.Add(red);
+			foreach (var value in new object[] { (byte)0, 0m })
+			{
+				var column = new ImageColumn(new GridView { dataView = Rows(value.GetType(), value, "") }, images);
+				Bitmap cell = null;
+				Assert.Empty(Answer(f => { }, () => cell = PaintCell(column, "DrawImage")));
+				Assert.True(HasRed(cell));
+			}
+		}
 	}
 }
