@@ -305,15 +305,16 @@ namespace Dalrilin
 		{
 			get
 			{
-				bool first = true;
-				string secondname = ((Column)List[0]).Table+"." + name;
+				// the first column (the id) answers only to its own name, so "id" finds a column
+				// named "id" before the first column "table.id"
+				string secondname = null;
 				foreach(Column c in this)
 				{
-					if(first)	first = false;
+					if(name==c.Name)
+						return c;
+					if(secondname==null)	secondname = c.Table+"." + name;
 					else
 					{
-						if(name==c.Name)
-							return c;
 						if(secondname==c.Name)
 							return c;
 					}

@@ -151,7 +151,8 @@ namespace Nexo2PSS.Tests
 		}
 
 		// L2/L3: a new row is allocated, filled (text with _ and %, a date) and deleted through
-		// Source, and the status locks keep a second Source out of an edited row.
+		// Source, and the status locks keep a second Source out of an edited row. A column is
+		// found by name, the first one too, and a missing one names itself in the message.
 		[Fact]
 		public void Source_AllocatesUpdatesDeletes_AndLocksRows()
 		{
@@ -161,6 +162,8 @@ namespace Nexo2PSS.Tests
 			long id = a.AllocateNewRow();
 			try
 			{
+				Answer(f => { }, () => Assert.Same(a.Columns[0], a.Columns["towary.id"]));
+				Assert.Contains("Try get column brak", Assert.Throws<DalrilinException>(() => Answer(f => { }, () => _ = a.Columns["brak"])).Message);
 				Assert.Equal((short)Source.SQLRowStatus.allocated, Sql("SELECT status FROM towary WHERE id=" + id));
 				a.BeginTransaction();
 				a.UpdateRow(new object[] { id, "Klej_b 50%", 12.5m, 3, new DateTime(2024, 5, 6), (short)1 });
