@@ -19,6 +19,8 @@ namespace Dalrilin
 		{
 			switch(ValueType.ToString())
 			{
+				case "System.String":
+					return mDate.Value.ToString();
 				case "System.DateTime":
 					return mDate.Value;
 			}

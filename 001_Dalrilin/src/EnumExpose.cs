@@ -31,9 +31,9 @@ namespace Dalrilin
 	return mEnum.Text;
 	case "System.Int64":
 	// With no selection, index -1 gives ShiftIndex - 1.
-	return mEnum.SelectedIndex+this.ShiftIndex;
+	return Convert.ToInt64(mEnum.SelectedIndex+this.ShiftIndex);
 	case "System.Int16":
-	return mEnum.SelectedIndex;
+	return Convert.ToInt16(mEnum.SelectedIndex);
 	}
 	MessageBox.Show("Unknown EnumExpose format: "+ValueType.ToString());
 	return null;

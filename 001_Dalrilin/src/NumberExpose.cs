@@ -37,7 +37,12 @@ namespace Dalrilin
 		public object GetValue(System.Type ValueType)
 		{
 			if(ValueType.ToString()=="System.Decimal")
-				return Decimal.Parse(mNumber.Text);
+			{
+				if(mNumber.Text!="")
+					return Decimal.Parse(mNumber.Text);
+				else
+					return Decimal.Zero;
+			}
 			return null;
 		}
 		public void SetValue(object data,System.Type ValueType)

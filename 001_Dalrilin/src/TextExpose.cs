@@ -33,10 +33,10 @@ mText.Leave+=new EventHandler(CheckText);
 private void CheckText(object sender, System.EventArgs e)
 {
 Regex r= new Regex(CharFilter,RegexOptions.IgnoreCase);
-if(!r.Match(((TextBox)sender).Text).Success)
+if(!r.Match(((Control)sender).Text).Success)
 {
 MessageBox.Show("Nie właściwy format danych.\n\rWpisz poprawną wartość");
-((TextBox)sender).Focus();
+((Control)sender).Focus();
 }
 }
 public object GetValue(System.Type ValueType)
@@ -45,9 +45,11 @@ switch(ValueType.ToString())
 {
 case "System.String":
 return mText.Text;
-// Unlike the other numeric cases, an empty text here throws instead of giving zero.
 case "System.Int64":
+if(mText.Text!="")
 return Int64.Parse(mText.Text);
+else
+return (long)0;
 case "System.Int32":
 if(mText.Text!="")
 return Int32.Parse(mText.Text);

@@ -54,6 +54,28 @@ namespace Nexo2PSS.Tests
 			return grid;
 		}
 
+		// L2: the details form's controls give a field back in the type its column asks for, an
+		// empty box as zero, and a checked combo box is read as a control.
+		[Fact]
+		public void Expose_GetValue_GivesColumnType()
+		{
+			var combo = new ComboBox();
+			combo.Items.AddRange(new object[] { "meble", "chemia", "narzędzia" });
+			combo.SelectedIndex = 1;
+			Assert.Empty(Answer(f => { }, () =>
+			{
+				Assert.Equal(2L, (long)new EnumExpose(combo).GetValue(typeof(long)));
+				Assert.Equal((short)1, (short)new EnumExpose(combo).GetValue(typeof(short)));
+				var day = new DateTime(2024, 5, 6, 7, 8, 9);
+				Assert.Equal(day, DateTime.Parse((string)new DateExpose(new DateTimePicker { Value = day }).GetValue(typeof(string))));
+				Assert.Equal(0m, new NumberExpose(new TextBox()).GetValue(typeof(decimal)));
+				Assert.Equal(0L, new TextExpose(new TextBox()).GetValue(typeof(long)));
+				var text = new TextExpose(combo);
+				text.SetFilter("^[a-z]+$");
+				Call(text, "CheckText", combo, EventArgs.Empty);
+			}));
+		}
+
 		// L2/L4: Create shows every visible row of the table; an UPDATE by another client appears on
 		// the next synchronization, and the grid still follows clicks afterwards.
 		[Fact]
