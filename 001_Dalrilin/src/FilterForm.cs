@@ -95,9 +95,10 @@ namespace Dalrilin
 								dc.Create(y, col.Name, col.Caption);
 								this.Controls.Add(dc.FilterPanel);	filters.Add(dc);
 							}break;
+
+						// other types get no panel and take no row
+						default: continue;
 					}
-					// Rows advance for every filtrable column, including types with no case above.
-					// Such a column gets no panel and is not counted by GetHeight.
 					y+=30;
 				}	
 			}
@@ -215,7 +216,7 @@ namespace Dalrilin
 			public void SetSize(int LabelWidth, int ComboWidth)
 			{
 				FilterCombo.Size = new System.Drawing.Size(ComboWidth, 24);
-				FilterCombo.Size = new Size(LabelWidth, FilterCombo.Size.Height);
+				FilterLabel.Size = new Size(LabelWidth, FilterLabel.Size.Height);
 			}
 
 			public abstract string GetFilterString(string query);
@@ -362,7 +363,7 @@ namespace Dalrilin
 				if(opNr==3)
 					if(num2.Text=="") return query;
 
-				int n1 = int.Parse(num1.Text);
+				decimal n1 = decimal.Parse(num1.Text);
 
 				if(query!="") query += " AND ";
 				query += ColumnName;
@@ -370,7 +371,7 @@ namespace Dalrilin
 				if(opNr<3)	query = query + op[opNr] + n1;
 				else
 				{
-					int n2 = int.Parse(num2.Text);
+					decimal n2 = decimal.Parse(num2.Text);
 					query = query + ">=" + n1 + " AND " + ColumnName + "<=" + n2;
 				}
 
@@ -391,6 +392,7 @@ namespace Dalrilin
 				base.Create(y, Name, Caption);
 
 				combo = new ComboBox();
+				combo.DropDownStyle = ComboBoxStyle.DropDownList;
 				combo.Location = new System.Drawing.Point(170, 3);
 				combo.Size = new System.Drawing.Size(100, 20);
 

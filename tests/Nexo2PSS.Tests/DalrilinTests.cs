@@ -219,7 +219,8 @@ namespace Nexo2PSS.Tests
 		}
 
 		// L5: each control type of the filter dialog builds a filter the grid's view applies
-		// like the same condition in SQL; every control lies inside its row.
+		// like the same condition in SQL; every control lies inside its row, and the buttons inside
+		// the dialog when a column gets no control.
 		[Fact]
 		public void FilterForm_FiltersEachColumnType()
 		{
@@ -245,6 +246,8 @@ namespace Nexo2PSS.Tests
 			((ComboBox)panels[2].Controls[2]).SelectedIndex = 1;
 			panels[2].Controls[1].Text = "50";
 			Check("ilosc>=50");
+			panels[2].Controls[1].Text = "123456789012";
+			Check("ilosc=123456789012");
 			((ComboBox)panels[3].Controls[2]).SelectedIndex = 7;
 			((DateTimePicker)panels[3].Controls[1]).Value = new DateTime(2024, 5, 1, 13, 0, 0);
 			((DateTimePicker)panels[3].Controls[0]).Value = new DateTime(2024, 5, 31, 9, 0, 0);
@@ -252,6 +255,12 @@ namespace Nexo2PSS.Tests
 			((ComboBox)panels[4].Controls[0]).SelectedIndex = 2;
 			Check("rodzaj=1");
 			grid.FindForm().Close();
+			var odd = new ColumnColection();
+			odd.Add(new Column { Name = "wolny", Type = typeof(bool), Filtrable = true });
+			odd.Add(new Column { Name = "ilosc", Type = typeof(int), Filtrable = true });
+			var small = new FilterForm(odd);
+			var buttons = small.Controls[small.Controls.Count - 1];
+			Assert.InRange(buttons.Top + buttons.Controls[0].Bottom, 0, small.ClientSize.Height);
 		}
 
 		// L6: typing lists matching names from the lookup table, picking one fills the bound id;
