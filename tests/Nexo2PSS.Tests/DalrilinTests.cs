@@ -54,6 +54,28 @@ namespace Nexo2PSS.Tests
 			return grid;
 		}
 
+		// L2: the details form's controls give a field back in the type its column asks for, an
+		// empty box as zero, and a checked combo box is read as a control.
+		[Fact]
+		public void Expose_GetValue_GivesColumnType()
+		{
+			var combo = new ComboBox();
+			combo.Items.AddRange(new object[] { "meble", "chemia", "narzędzia" });
+			combo.SelectedIndex = 1;
+			Assert.Empty(Answer(f => { }, () =>
+			{
+				Assert.Equal(2L, (long)new EnumExpose(combo).GetValue(typeof(long)));
+				Assert.Equal((short)1, (short)new EnumExpose(combo).GetValue(typeof(short)));
+				var day = new DateTime(2024, 5, 6, 7, 8, 9);
+				Assert.Equal(day, DateTime.Parse((string)new DateExpose(new DateTimePicker { Value = day }).GetValue(typeof(string))));
+				Assert.Equal(0m, new NumberExpose(new TextBox()).GetValue(typeof(decimal)));
+				Assert.Equal(0L, new TextExpose(new TextBox()).GetValue(typeof(long)));
+				var text = new TextExpose(combo);
+				text.SetFilter("^[a-z]+$");
+				Call(text, "CheckText", combo, EventArgs.Empty);
+			}));
+		}
+
 		// L2/L4: Create shows every visible row of the table; an UPDATE by another client appears on
 		// the next synchronization, and the grid still follows clicks afterwards.
 		[Fact]
@@ -206,7 +228,8 @@ namespace Nexo2PSS.Tests
 		}
 
 		// L2/L3: a new row is allocated, filled (text with _ and %, a date) and deleted through
-		// Source, and the status locks keep a second Source out of an edited row.
+		// Source, and the status locks keep a second Source out of an edited row. A column is
+		// found by name, the first one too, and a missing one names itself in the message.
 		[Fact]
 		public void Source_AllocatesUpdatesDeletes_AndLocksRows()
 		{
@@ -216,6 +239,8 @@ namespace Nexo2PSS.Tests
 			long id = a.AllocateNewRow();
 			try
 			{
+				Answer(f => { }, () => Assert.Same(a.Columns[0], a.Columns["towary.id"]));
+				Assert.Contains("Try get column brak", Assert.Throws<DalrilinException>(() => Answer(f => { }, () => _ = a.Columns["brak"])).Message);
 				Assert.Equal((short)Source.SQLRowStatus.allocated, Sql("SELECT status FROM towary WHERE id=" + id));
 				a.BeginTransaction();
 				a.UpdateRow(new object[] { id, "Klej_b 50%", 12.5m, 3, new DateTime(2024, 5, 6), (short)1 });
@@ -249,7 +274,8 @@ namespace Nexo2PSS.Tests
 		}
 
 		// L5: each control type of the filter dialog builds a filter the grid's view applies
-		// like the same condition in SQL; every control lies inside its row.
+		// like the same condition in SQL; every control lies inside its row, and the buttons inside
+		// the dialog when a column gets no control.
 		[Fact]
 		public void FilterForm_FiltersEachColumnType()
 		{
@@ -275,6 +301,8 @@ namespace Nexo2PSS.Tests
 			((ComboBox)panels[2].Controls[2]).SelectedIndex = 1;
 			panels[2].Controls[1].Text = "50";
 			Check("ilosc>=50");
+			panels[2].Controls[1].Text = "123456789012";
+			Check("ilosc=123456789012");
 			((ComboBox)panels[3].Controls[2]).SelectedIndex = 7;
 			((DateTimePicker)panels[3].Controls[1]).Value = new DateTime(2024, 5, 1, 13, 0, 0);
 			((DateTimePicker)panels[3].Controls[0]).Value = new DateTime(2024, 5, 31, 9, 0, 0);
@@ -282,6 +310,12 @@ namespace Nexo2PSS.Tests
 			((ComboBox)panels[4].Controls[0]).SelectedIndex = 2;
 			Check("rodzaj=1");
 			grid.FindForm().Close();
+			var odd = new ColumnColection();
+			odd.Add(new Column { Name = "wolny", Type = typeof(bool), Filtrable = true });
+			odd.Add(new Column { Name = "ilosc", Type = typeof(int), Filtrable = true });
+			var small = new FilterForm(odd);
+			var buttons = small.Controls[small.Controls.Count - 1];
+			Assert.InRange(buttons.Top + buttons.Controls[0].Bottom, 0, small.ClientSize.Height);
 		}
 
 		// L6: typing lists matching names from the lookup table, picking one fills the bound id;
