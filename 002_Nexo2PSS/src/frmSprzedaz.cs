@@ -159,10 +159,11 @@ namespace Nexo2PSS
                     break;
                 // this week (1)
                 case 1:
-                    // The week starts on Sunday, because DayOfWeek Sunday is 0. On a Wednesday (3)
-                    // the range runs from 3 days back to 4 days ahead, which is the next Sunday.
-                    _dateFrom = DateTime.Today.AddDays(-1 * Convert.ToInt32(DateTime.Today.DayOfWeek));
-                    _dateTo = DateTime.Today.AddDays(7 - Convert.ToInt32(DateTime.Today.DayOfWeek));
+                    // The week runs Monday to Sunday. DayOfWeek counts Sunday as 0, so (n + 6) % 7 is
+                    // the number of days since Monday: on a Wednesday (3) the range runs from 2 days
+                    // back to 4 days ahead, and on a Sunday from 6 days back to today.
+                    _dateFrom = DateTime.Today.AddDays(-1 * ((Convert.ToInt32(DateTime.Today.DayOfWeek) + 6) % 7));
+                    _dateTo = _dateFrom.AddDays(6);
                     break;
                 // this month (2)
                 case 2:

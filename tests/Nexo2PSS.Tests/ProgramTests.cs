@@ -147,8 +147,9 @@ namespace Nexo2PSS.Tests
 					Assert.Equal(Convert.ToInt32(command.ExecuteScalar()), all);
 
 				var month = new DateTime(today.Year, today.Month, 1);
+				var monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
 				var ranges = new[] {
-					(1, today.AddDays(-(int)today.DayOfWeek), today.AddDays(7 - (int)today.DayOfWeek)),
+					(1, monday, monday.AddDays(6)),
 					(2, month, month.AddMonths(1).AddDays(-1)),
 					(3, new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1), new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1).AddMonths(3).AddDays(-1)),
 					(4, new DateTime(today.Year, 1, 1), new DateTime(today.Year, 12, 31)),
