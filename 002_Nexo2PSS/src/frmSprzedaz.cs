@@ -766,13 +766,15 @@ namespace Nexo2PSS
                     // Before the next midnight, so rows entered later that day stay in.
                     filter += $" AND ([w_DataWyst] < '{_filter.dtpDataDo.Value.Date.AddDays(1).ToShortDateString()}')";
                 }
-                if (!string.IsNullOrEmpty(_filter.txtNumerOd.Text.Trim()))
+                // A number is added only if it parses as an integer, as the value below.
+                int nNumber;
+                if (!string.IsNullOrEmpty(_filter.txtNumerOd.Text.Trim()) && int.TryParse(_filter.txtNumerOd.Text.Trim(), out nNumber))
                 {
-                    filter += $" AND ([w_Nr] >= {_filter.txtNumerOd.Text.Trim()})";
+                    filter += $" AND ([w_Nr] >= {nNumber})";
                 }
-                if (!string.IsNullOrEmpty(_filter.txtNumerDo.Text.Trim()))
+                if (!string.IsNullOrEmpty(_filter.txtNumerDo.Text.Trim()) && int.TryParse(_filter.txtNumerDo.Text.Trim(), out nNumber))
                 {
-                    filter += $" AND ([w_Nr] <= {_filter.txtNumerDo.Text.Trim()})";
+                    filter += $" AND ([w_Nr] <= {nNumber})";
                 }
                 if (!string.IsNullOrEmpty(_filter.txtKontrahent.Text.Trim()))
                 {

@@ -245,6 +245,9 @@ namespace Nexo2PSS.Tests
 				filter.txtNumerDo.Text = "3";
 				Call(form, "DoFilter");
 				Assert.Equal(rows.Count(r => (int)r["w_Nr"] >= 2 && (int)r["w_Nr"] <= 3), view.Count);
+				filter.txtNumerOd.Text = "x2";
+				Call(form, "DoFilter");
+				Assert.Equal(rows.Count(r => (int)r["w_Nr"] <= 3), view.Count);
 				filter.txtNumerOd.Text = filter.txtNumerDo.Text = "";
 
 				var name = (string)rows[0]["w_Kontrahent"];
