@@ -778,7 +778,8 @@ namespace Nexo2PSS
                 }
                 if (!string.IsNullOrEmpty(_filter.txtKontrahent.Text.Trim()))
                 {
-                    filter += $" AND ([w_Kontrahent] LIKE '%{_filter.txtKontrahent.Text.Trim().Replace("'", "''")}%')";
+                    // LIKE takes [, * and % inside the text only in brackets.
+                    filter += $" AND ([w_Kontrahent] LIKE '%{_filter.txtKontrahent.Text.Trim().Replace("'", "''").Replace("[", "[[]").Replace("*", "[*]").Replace("%", "[%]")}%')";
                 }
                 double dNumber;
                 // The value is added only if it parses. The text of cmbWartosc is used as the

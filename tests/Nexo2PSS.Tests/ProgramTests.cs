@@ -254,6 +254,9 @@ namespace Nexo2PSS.Tests
 				filter.txtKontrahent.Text = name.Substring(1, 3).ToLower();
 				Call(form, "DoFilter");
 				Assert.Equal(rows.Count(r => ((string)r["w_Kontrahent"]).ToLower().Contains(name.Substring(1, 3).ToLower())), view.Count);
+				filter.txtKontrahent.Text = "Jan*ski";
+				Call(form, "DoFilter");
+				Assert.Empty(view);
 				filter.txtKontrahent.Text = "";
 
 				var value = (decimal)rows[0]["w_WartBrutto"];
