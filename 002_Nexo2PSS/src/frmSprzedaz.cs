@@ -339,135 +339,141 @@ namespace Nexo2PSS
                 var cursorTmp = Cursor;
                 Cursor = Cursors.WaitCursor;
                 // _processing blocks refresh, period change and a second export until the loop
-                // ends.
+                // ends or fails.
                 _processing = true;
                 lWait.Visible = true;
                 Refresh();
-                // write file
-                using (var writer = new StreamWriter(fs, System.Text.Encoding.GetEncoding("ISO-8859-2")))
+                try
                 {
-                    // create query
-                    var query = "SELECT D.DataWydaniaWystawienia, D.NumerWewnetrzny_PelnaSygnatura, D.Symbol, A.PKWiU, A.Nazwa, PD.Ilosc, JM.Symbol AS w_Jm,";
-                    query += " PD.Cena_NettoPrzedRabatem, PD.Cena_NettoPoRabacie, PD.Cena_BruttoPrzedRabatem, PD.Cena_BruttoPoRabacie, PD.CenaEwidencyjna,";
-                    query += " A.Symbol AS w_TwSymbol, SV.Stawka, SV.Symbol AS w_VatSymbol, P.Sygnatura_PelnaSygnatura, KK.Kod, ISNULL(ST.w_Stan, 0) AS w_Stan,";
-                    query += " PW.PoleWlasne1, PW.PoleWlasne2, PW.PoleWlasne3, PW.PoleWlasne4, PW.PoleWlasne5, PW.PoleWlasne6, PW.PoleWlasne7, PW.PoleWlasne8, ISNULL(RA.RodzajDlaOpakowania_Id, 0) AS w_Opakowanie";
-                    query += " FROM ModelDanychContainer.PozycjeDokumentu AS PD";
-                    query += " INNER JOIN ModelDanychContainer.Dokumenty AS D ON PD.Dokument_Id = D.Id";
-                    query += " INNER JOIN ModelDanychContainer.Asortymenty AS A ON PD.AsortymentAktualnyId = A.Id";
-                    query += " INNER JOIN ModelDanychContainer.StawkiVat AS SV ON PD.StawkaVatId = SV.Id";
-                    query += " INNER JOIN ModelDanychContainer.Podmioty AS P ON D.PodmiotId = P.Id";
-                    query += " INNER JOIN ModelDanychContainer.KodyKreskowe AS KK ON PD.JednostkaMiaryAsId = KK.JednostkaMiaryAsortymentu_Id";
-                    query += " INNER JOIN ModelDanychContainer.JednostkiMiarAsortymentow AS JMA ON KK.JednostkaMiaryAsortymentu_Id = JMA.Id";
-                    query += " INNER JOIN ModelDanychContainer.JednostkiMiar AS JM ON JMA.JednostkaMiary_Id = JM.Id";
-                    query += " INNER JOIN [ModelDanychContainer].[RodzajeAsortymentu] AS RA ON A.Rodzaj_Id = RA.Id";
-                    query += " LEFT JOIN (SELECT Asortyment_Id, SUM(IloscDostepna) AS w_Stan FROM [ModelDanychContainer].[StanyMagazynowe]  GROUP BY Asortyment_Id) AS ST ON A.Id = ST.Asortyment_Id";
-                    query += " LEFT JOIN (SELECT [Id],[PoleWlasne1],[PoleWlasne2],[PoleWlasne3],[PoleWlasne4],[PoleWlasne5],[PoleWlasne6],[PoleWlasne7],[PoleWlasne8] FROM [ModelDanychContainer].[Podmioty_PolaWlasnePodmiot]) AS PW ON P.Id = PW.Id";
-                    // The ids come from Convert.ToInt32, so the IN list contains only integers
-                    // separated by commas.
-                    query += $" WHERE (D.Id IN ({string.Join(",", idList)}))";
-                    query += " AND (A.Rodzaj_Id IN (SELECT [Id] FROM [ModelDanychContainer].[RodzajeAsortymentu] WHERE [StanyMagazynowe] = 1))";
-                    // not active products
-                    if (parameters.NotActiveProducts) query += " AND (A.IsInRecycleBin = 0)";
-                    // not in stock products
-                    if (parameters.NotInStockProducts) query += " AND (w_Stan > 0)";
-
-                    // get sales
-                    var sales = CommonHelper.GetDataView(_connection, query);
-                    // Progress step per line. For example, a maximum of 100 and 400 rows give 0.25
-                    // per row. Zero rows divide by 1 instead, so there is no division by zero.
-                    decimal dValue = ((decimal)myProgressBar.Maximum / (sales.Count == 0 ? 1 : (decimal)sales.Count));
-                    decimal dPos = 0;
-                    myProgressBar.Value = myProgressBar.Minimum;
-                    myProgressBar.Visible = true;
-
-                    for (var i = 0; i < sales.Count; i++)
+                    // write file
+                    using (var writer = new StreamWriter(fs, System.Text.Encoding.GetEncoding("ISO-8859-2")))
                     {
-                        dPos += dValue;
-                        myProgressBar.Value = (int)dPos;
-                        // write
-                        var line = new System.Text.StringBuilder();
-                        // 1) alias
-                        line.Append(parameters.AliasPSS.Replace(":", string.Empty) + ":");
-                        // 2) sale date yyyyMMdd
-                        line.Append($"{(DateTime)sales[i]["DataWydaniaWystawienia"]:yyyyMMdd}:");
-                        // 3) article code
-                        line.Append(sales[i]["Kod"].ToString().Replace(":", string.Empty) + ":");
-                        // 4) PKWiU code
-                        line.Append(sales[i]["PKWiU"].ToString().Replace(":", string.Empty) + ":");
-                        // 5) article name
-                        line.Append(sales[i]["Nazwa"].ToString().Replace(":", string.Empty) + ":");
-                        // 6) is packaging
-                        line.Append((sales[i]["w_Opakowanie"].ToString() == "0" ? "T" : "O") + ":");
-                        // 7) price
-                        string fieldName = string.Empty;
-                        // Maps the configured price type text to the query column. The text must
-                        // match one of these strings exactly.
-                        switch (parameters.PriceType)
-                        {
-                            case "cena netto":
-                                fieldName = "Cena_NettoPrzedRabatem";
-                                break;
-                            case "cena netto po rabacie":
-                                fieldName = "Cena_NettoPoRabacie";
-                                break;
-                            case "cena brutto":
-                                fieldName = "Cena_BruttoPrzedRabatem";
-                                break;
-                            case "cena brutto po rabacie":
-                                fieldName = "Cena_BruttoPoRabacie";
-                                break;
-                            case "cena magazynowa":
-                                fieldName = "CenaEwidencyjna";
-                                break;
-                        }
-                        // The price is written with two decimals and the current culture's decimal
-                        // separator.
-                        line.Append($"{Convert.ToDecimal(sales[i][fieldName]):#0.00}:");
-                        // 8) article count
-                        line.Append(":");
-                        // 9) measure
-                        line.Append($"{sales[i]["w_Jm"].ToString().Replace(":", string.Empty).CutToLength(3)}:");
-                        // 10) quantity
-                        line.Append(Convert.ToDecimal(sales[i]["Ilosc"]).ToString("#0.000").Replace(",", ".") + ":");
-                        // 11) VAT value
-                        line.Append($"{sales[i]["w_VatSymbol"].ToString().Replace(":", string.Empty).CutToLength(2)}:");
-                        // 12) sale number
-                        fieldName = sales[i]["NumerWewnetrzny_PelnaSygnatura"].ToString().Replace(":", string.Empty);
-                        if (!parameters.LongDocumentNumber)
-                        {
-                            // search space char
-                            var position = fieldName.IndexOf(' ');
-                            // The short form drops everything up to the first space. For example,
-                            // "FS 12/A" becomes "12/A". A number with no space, or with a space as
-                            // its last character, is kept whole.
-                            if (position >= 0 && fieldName.Length > position + 1)
-                            {
-                                // cur string
-                                fieldName = fieldName.Substring(position + 1).Trim();
-                            }
-                        }
-                        line.Append($"{fieldName.CutToLength(10)}:");
-                        // 13) always "+"
-                        line.Append("+:");
-                        // 14) doc type
-                        line.Append($"{(parameters.DocumentType == "FS" ? "V" : "D")}:");
-                        // 15) client symbol
-                        line.Append($"{sales[i][parameters.KlientSymbol]}".Replace(":", string.Empty) + ":");
-                        // 16) always "3"
-                        line.Append("3:");
-                        // 17) empty
-                        line.Append(":");
-                        // write line
-                        writer.WriteLine(line.ToString());
-                    }
+                        // create query
+                        var query = "SELECT D.DataWydaniaWystawienia, D.NumerWewnetrzny_PelnaSygnatura, D.Symbol, A.PKWiU, A.Nazwa, PD.Ilosc, JM.Symbol AS w_Jm,";
+                        query += " PD.Cena_NettoPrzedRabatem, PD.Cena_NettoPoRabacie, PD.Cena_BruttoPrzedRabatem, PD.Cena_BruttoPoRabacie, PD.CenaEwidencyjna,";
+                        query += " A.Symbol AS w_TwSymbol, SV.Stawka, SV.Symbol AS w_VatSymbol, P.Sygnatura_PelnaSygnatura, KK.Kod, ISNULL(ST.w_Stan, 0) AS w_Stan,";
+                        query += " PW.PoleWlasne1, PW.PoleWlasne2, PW.PoleWlasne3, PW.PoleWlasne4, PW.PoleWlasne5, PW.PoleWlasne6, PW.PoleWlasne7, PW.PoleWlasne8, ISNULL(RA.RodzajDlaOpakowania_Id, 0) AS w_Opakowanie";
+                        query += " FROM ModelDanychContainer.PozycjeDokumentu AS PD";
+                        query += " INNER JOIN ModelDanychContainer.Dokumenty AS D ON PD.Dokument_Id = D.Id";
+                        query += " INNER JOIN ModelDanychContainer.Asortymenty AS A ON PD.AsortymentAktualnyId = A.Id";
+                        query += " INNER JOIN ModelDanychContainer.StawkiVat AS SV ON PD.StawkaVatId = SV.Id";
+                        query += " INNER JOIN ModelDanychContainer.Podmioty AS P ON D.PodmiotId = P.Id";
+                        query += " INNER JOIN ModelDanychContainer.KodyKreskowe AS KK ON PD.JednostkaMiaryAsId = KK.JednostkaMiaryAsortymentu_Id";
+                        query += " INNER JOIN ModelDanychContainer.JednostkiMiarAsortymentow AS JMA ON KK.JednostkaMiaryAsortymentu_Id = JMA.Id";
+                        query += " INNER JOIN ModelDanychContainer.JednostkiMiar AS JM ON JMA.JednostkaMiary_Id = JM.Id";
+                        query += " INNER JOIN [ModelDanychContainer].[RodzajeAsortymentu] AS RA ON A.Rodzaj_Id = RA.Id";
+                        query += " LEFT JOIN (SELECT Asortyment_Id, SUM(IloscDostepna) AS w_Stan FROM [ModelDanychContainer].[StanyMagazynowe]  GROUP BY Asortyment_Id) AS ST ON A.Id = ST.Asortyment_Id";
+                        query += " LEFT JOIN (SELECT [Id],[PoleWlasne1],[PoleWlasne2],[PoleWlasne3],[PoleWlasne4],[PoleWlasne5],[PoleWlasne6],[PoleWlasne7],[PoleWlasne8] FROM [ModelDanychContainer].[Podmioty_PolaWlasnePodmiot]) AS PW ON P.Id = PW.Id";
+                        // The ids come from Convert.ToInt32, so the IN list contains only integers
+                        // separated by commas.
+                        query += $" WHERE (D.Id IN ({string.Join(",", idList)}))";
+                        query += " AND (A.Rodzaj_Id IN (SELECT [Id] FROM [ModelDanychContainer].[RodzajeAsortymentu] WHERE [StanyMagazynowe] = 1))";
+                        // not active products
+                        if (parameters.NotActiveProducts) query += " AND (A.IsInRecycleBin = 0)";
+                        // not in stock products
+                        if (parameters.NotInStockProducts) query += " AND (w_Stan > 0)";
 
+                        // get sales
+                        var sales = CommonHelper.GetDataView(_connection, query);
+                        // Progress step per line. For example, a maximum of 100 and 400 rows give 0.25
+                        // per row. Zero rows divide by 1 instead, so there is no division by zero.
+                        decimal dValue = ((decimal)myProgressBar.Maximum / (sales.Count == 0 ? 1 : (decimal)sales.Count));
+                        decimal dPos = 0;
+                        myProgressBar.Value = myProgressBar.Minimum;
+                        myProgressBar.Visible = true;
+
+                        for (var i = 0; i < sales.Count; i++)
+                        {
+                            dPos += dValue;
+                            myProgressBar.Value = (int)dPos;
+                            // write
+                            var line = new System.Text.StringBuilder();
+                            // 1) alias
+                            line.Append(parameters.AliasPSS.Replace(":", string.Empty) + ":");
+                            // 2) sale date yyyyMMdd
+                            line.Append($"{(DateTime)sales[i]["DataWydaniaWystawienia"]:yyyyMMdd}:");
+                            // 3) article code
+                            line.Append(sales[i]["Kod"].ToString().Replace(":", string.Empty) + ":");
+                            // 4) PKWiU code
+                            line.Append(sales[i]["PKWiU"].ToString().Replace(":", string.Empty) + ":");
+                            // 5) article name
+                            line.Append(sales[i]["Nazwa"].ToString().Replace(":", string.Empty) + ":");
+                            // 6) is packaging
+                            line.Append((sales[i]["w_Opakowanie"].ToString() == "0" ? "T" : "O") + ":");
+                            // 7) price
+                            string fieldName = string.Empty;
+                            // Maps the configured price type text to the query column. The text must
+                            // match one of these strings exactly.
+                            switch (parameters.PriceType)
+                            {
+                                case "cena netto":
+                                    fieldName = "Cena_NettoPrzedRabatem";
+                                    break;
+                                case "cena netto po rabacie":
+                                    fieldName = "Cena_NettoPoRabacie";
+                                    break;
+                                case "cena brutto":
+                                    fieldName = "Cena_BruttoPrzedRabatem";
+                                    break;
+                                case "cena brutto po rabacie":
+                                    fieldName = "Cena_BruttoPoRabacie";
+                                    break;
+                                case "cena magazynowa":
+                                    fieldName = "CenaEwidencyjna";
+                                    break;
+                            }
+                            // The price is written with two decimals and the current culture's decimal
+                            // separator.
+                            line.Append($"{Convert.ToDecimal(sales[i][fieldName]):#0.00}:");
+                            // 8) article count
+                            line.Append(":");
+                            // 9) measure
+                            line.Append($"{sales[i]["w_Jm"].ToString().Replace(":", string.Empty).CutToLength(3)}:");
+                            // 10) quantity
+                            line.Append(Convert.ToDecimal(sales[i]["Ilosc"]).ToString("#0.000").Replace(",", ".") + ":");
+                            // 11) VAT value
+                            line.Append($"{sales[i]["w_VatSymbol"].ToString().Replace(":", string.Empty).CutToLength(2)}:");
+                            // 12) sale number
+                            fieldName = sales[i]["NumerWewnetrzny_PelnaSygnatura"].ToString().Replace(":", string.Empty);
+                            if (!parameters.LongDocumentNumber)
+                            {
+                                // search space char
+                                var position = fieldName.IndexOf(' ');
+                                // The short form drops everything up to the first space. For example,
+                                // "FS 12/A" becomes "12/A". A number with no space, or with a space as
+                                // its last character, is kept whole.
+                                if (position >= 0 && fieldName.Length > position + 1)
+                                {
+                                    // cur string
+                                    fieldName = fieldName.Substring(position + 1).Trim();
+                                }
+                            }
+                            line.Append($"{fieldName.CutToLength(10)}:");
+                            // 13) always "+"
+                            line.Append("+:");
+                            // 14) doc type
+                            line.Append($"{(parameters.DocumentType == "FS" ? "V" : "D")}:");
+                            // 15) client symbol
+                            line.Append($"{sales[i][parameters.KlientSymbol]}".Replace(":", string.Empty) + ":");
+                            // 16) always "3"
+                            line.Append("3:");
+                            // 17) empty
+                            line.Append(":");
+                            // write line
+                            writer.WriteLine(line.ToString());
+                        }
+
+                    }
                 }
-                // normal cursor
-                _processing = false;
-                lWait.Visible = false;
-                myProgressBar.Visible = false;
-                Cursor = cursorTmp;
-                Refresh();
+                finally
+                {
+                    // normal cursor
+                    _processing = false;
+                    lWait.Visible = false;
+                    myProgressBar.Visible = false;
+                    Cursor = cursorTmp;
+                    Refresh();
+                }
                 MessageBox.Show(this, $@"Eksport do pliku ({fileName}) został zakończony pomyślnie.", @"Koniec eksportu danych", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         }
@@ -568,42 +574,48 @@ namespace Nexo2PSS
             Cursor = Cursors.WaitCursor;
             lWait.Visible = true;
             Refresh();
-            // get parameter
-            var parameters = ParameterHelper.Read(_connection);
-            // create query
-            var query = "SELECT (1) AS w_IsSelect, [DataWprowadzenia] AS w_DataWyst, [NumerWewnetrzny_PelnaSygnatura] AS w_NrPelny, [NazwaSkrocona] AS w_Kontrahent,";
-            query += " [Wartosc_BruttoPoRabacie] AS w_WartBrutto, [NumerWewnetrzny_Numer] AS w_Nr, [ModelDanychContainer].[Dokumenty].[Id] AS w_Id FROM [ModelDanychContainer].[Dokumenty]";
-            query += " INNER JOIN [ModelDanychContainer].[Podmioty] ON [ModelDanychContainer].[Dokumenty].[PodmiotWybranyId]=[ModelDanychContainer].[Podmioty].[Id]";
-            // Quotes are doubled so that the configured symbol stays one SQL string literal.
-            query += $" WHERE ([Symbol] = '{parameters.DocumentType?.Replace("'", "''")}')";
-            query += " AND ([StatusDokumentuId] IN (SELECT [Id] FROM [ModelDanychContainer].[StatusyDokumentow] WHERE [SkutekMagazynowyWydania] = 3))";
-            // if set date
-            if (!_notSetDate)
+            try
             {
-                // Dates are sent as yyyyMMdd literals. The upper bound is the next midnight, so
-                // documents entered during the last day of the period are included.
-                query += $" AND ([DataWprowadzenia] >= '{_dateFrom:yyyyMMdd}')";
-                query += $" AND ([DataWprowadzenia] < '{_dateTo.AddDays(1):yyyyMMdd}')";
+                // get parameter
+                var parameters = ParameterHelper.Read(_connection);
+                // create query
+                var query = "SELECT (1) AS w_IsSelect, [DataWprowadzenia] AS w_DataWyst, [NumerWewnetrzny_PelnaSygnatura] AS w_NrPelny, [NazwaSkrocona] AS w_Kontrahent,";
+                query += " [Wartosc_BruttoPoRabacie] AS w_WartBrutto, [NumerWewnetrzny_Numer] AS w_Nr, [ModelDanychContainer].[Dokumenty].[Id] AS w_Id FROM [ModelDanychContainer].[Dokumenty]";
+                query += " INNER JOIN [ModelDanychContainer].[Podmioty] ON [ModelDanychContainer].[Dokumenty].[PodmiotWybranyId]=[ModelDanychContainer].[Podmioty].[Id]";
+                // Quotes are doubled so that the configured symbol stays one SQL string literal.
+                query += $" WHERE ([Symbol] = '{parameters.DocumentType?.Replace("'", "''")}')";
+                query += " AND ([StatusDokumentuId] IN (SELECT [Id] FROM [ModelDanychContainer].[StatusyDokumentow] WHERE [SkutekMagazynowyWydania] = 3))";
+                // if set date
+                if (!_notSetDate)
+                {
+                    // Dates are sent as yyyyMMdd literals. The upper bound is the next midnight, so
+                    // documents entered during the last day of the period are included.
+                    query += $" AND ([DataWprowadzenia] >= '{_dateFrom:yyyyMMdd}')";
+                    query += $" AND ([DataWprowadzenia] < '{_dateTo.AddDays(1):yyyyMMdd}')";
+                }
+                // get sales
+                var sales = CommonHelper.GetDataView(_connection, query);
+                // set grid
+                myResultGrid.DataSource = sales;
+                FormatGrid();
+                // sort list
+                myResultGrid.SortAscent = true;
+                // Each load resets the sort to the first headed column (date), ascending.
+                myResultGrid.SortedColumn = 1;
+                myResultGrid.MakeSort();
+                // set focus on grid
+                ActiveControl = myResultGrid;
+                myResultGrid.Focus();
+                // Lets pending paint messages run before the wait label is hidden.
+                Application.DoEvents();
             }
-            // get sales
-            var sales = CommonHelper.GetDataView(_connection, query);
-            // set grid
-            myResultGrid.DataSource = sales;
-            FormatGrid();
-            // sort list
-            myResultGrid.SortAscent = true;
-            // Each load resets the sort to the first headed column (date), ascending.
-            myResultGrid.SortedColumn = 1;
-            myResultGrid.MakeSort();
-            // set focus on grid
-            ActiveControl = myResultGrid;
-            myResultGrid.Focus();
-            // Lets pending paint messages run before the wait label is hidden.
-            Application.DoEvents();
-            // hide wait cursor
-            Cursor = cursorTmp;
-            lWait.Visible = false;
-            _processing = false;
+            finally
+            {
+                // hide wait cursor
+                Cursor = cursorTmp;
+                lWait.Visible = false;
+                _processing = false;
+            }
             Refresh();
             myResultGrid.Focus();
         }

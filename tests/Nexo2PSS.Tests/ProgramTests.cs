@@ -161,6 +161,14 @@ namespace Nexo2PSS.Tests
 					Assert.All(Dates(form), d => Assert.InRange(d.Date, from, to));
 					Assert.Equal(allDates.Count(d => d.Date >= from && d.Date <= to), Grid(form).Count);
 				}
+
+				// a load that fails (the connection is lost) leaves the next period change working
+				connection.Close();
+				Assert.ThrowsAny<InvalidOperationException>(() => Get<ToolStripMenuItem>(form, "mnOdswiez").PerformClick());
+				connection.Open();
+				Period(form, 9);
+				Assert.Equal(all, Grid(form).Count);
+				Assert.Equal("", Get<ToolStripLabel>(form, "lOkres").Text);
 			}
 		}
 
@@ -339,6 +347,12 @@ namespace Nexo2PSS.Tests
 				Assert.NotEmpty(lines);
 				Assert.All(lines, l => Assert.Equal(visible.Substring(visible.IndexOf(' ') + 1), l.Split(':')[11]));
 				Assert.All(lines, l => Assert.Equal(Contractor(connection, "PW.PoleWlasne1", visible), l.Split(':')[14]));
+
+				// a line that cannot be written (no such client symbol field) leaves the next export working
+				SaveParameters(Parameters(klientSymbol: "PoleWlasne9"));
+				Assert.ThrowsAny<ArgumentException>(() => Export(form, out boxes));
+				SaveParameters(Parameters());
+				Assert.NotNull(Export(form, out boxes));
 
 				SaveParameters(Parameters(alias: ""));
 				Assert.Null(Export(form, out boxes));
