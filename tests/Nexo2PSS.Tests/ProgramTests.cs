@@ -98,6 +98,9 @@ namespace Nexo2PSS.Tests
 					Get<CheckBox>(form, "chkNieaktywne").Checked = false;
 					Call(form, "CmdOKClick", null, EventArgs.Empty);
 				}
+				var combo = new ComboBox { Items = { new ComboItem("(brak)"), new ComboItem("Paragon (PA)", "PA") } };
+				CommonHelper.SelectItem(combo, "PA");
+				Assert.Equal(1, combo.SelectedIndex);
 				var read = ParameterHelper.Read(connection);
 				Assert.Equal("FS", read.DocumentType);
 				Assert.False(read.NotActiveProducts);

@@ -80,11 +80,11 @@ namespace Nexo2PSS.Helpers
 
                 if (combo.Items[i] is ComboItem)
                 {
-                    item = (combo.Items[i] as ComboItem).Value.ToString();
+                    item = (combo.Items[i] as ComboItem).Value?.ToString() ?? string.Empty;
                 }
 
-                // A null value is treated as an empty string, so it matches only an item whose
-                // text is empty.
+                // A null value, like a null ComboItem Value, is treated as an empty string, so it
+                // matches only an item whose text or Value is empty.
                 value = value ?? string.Empty;
 
                 if (item == value.ToString())
