@@ -22,10 +22,12 @@ namespace Nexo2PSS.Helpers
         public static ParametersModel Read(SqlConnection connection)
         {
             ParametersModel result = new ParametersModel();
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(_keyName);
-            if (key != null)
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(_keyName))
             {
-                result.ExportDirectory = key.GetValue("Directory", "").ToString();
+                if (key != null)
+                {
+                    result.ExportDirectory = key.GetValue("Directory", "").ToString();
+                }
             }
 
             using (SqlCommand command = connection.CreateCommand())
@@ -51,10 +53,12 @@ namespace Nexo2PSS.Helpers
         /// </summary>
         public static void Write(SqlConnection connection, ParametersModel parameters)
         {
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(_keyName);
-            if (key != null)
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(_keyName))
             {
-                key.SetValue("Directory", parameters.ExportDirectory);
+                if (key != null)
+                {
+                    key.SetValue("Directory", parameters.ExportDirectory);
+                }
             }
 
             string serialized = String.Empty;
