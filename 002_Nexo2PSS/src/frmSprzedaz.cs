@@ -631,7 +631,7 @@ namespace Nexo2PSS
                 regKey = Registry.CurrentUser.CreateSubKey(myResultGrid.RegisterPrefsPath);
             }
             // grid
-            using (var tableStyle = new DataGridTableStyle
+            var tableStyle = new DataGridTableStyle
             {
                 AllowSorting = false,
                 ColumnHeadersVisible = true,
@@ -647,7 +647,9 @@ namespace Nexo2PSS
                 SelectionForeColor = Color.FromArgb(255, 255, 255),
                 RowHeaderWidth = 0,
                 MappingName = myResultGrid.dataView.Table.TableName
-            })
+            };
+            // The style stays with the grid; the key is closed once the widths are read.
+            using (regKey)
             {
                 // create checkbox column
                 tableStyle.GridColumnStyles.Add(new TickColumn
