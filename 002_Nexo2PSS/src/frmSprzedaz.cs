@@ -105,6 +105,7 @@ namespace Nexo2PSS
                 // Setting the size in code does not raise ResizeEnd, so the wait label is centred
                 // here by hand.
                 FrmSprzedazResizeEnd(null, null);
+                regKey.Close();
             }
         }
 
@@ -928,6 +929,7 @@ namespace Nexo2PSS
             }
             // update row height
             regKey?.SetValue("RowHeight", myResultGrid.RowHeight);
+            regKey?.Close();
             // write details
             if (WindowState == FormWindowState.Minimized) return;
             // open key or create new one
@@ -948,6 +950,7 @@ namespace Nexo2PSS
                     regKey.SetValue("Width", Width);
                     regKey.SetValue("Height", Height);
                 }
+                regKey.Close();
             }
         }
         #endregion
