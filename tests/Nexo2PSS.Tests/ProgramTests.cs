@@ -98,6 +98,9 @@ namespace Nexo2PSS.Tests
 					Get<CheckBox>(form, "chkNieaktywne").Checked = false;
 					Call(form, "CmdOKClick", null, EventArgs.Empty);
 				}
+				var combo = new ComboBox { Items = { new ComboItem("(brak)"), new ComboItem("Paragon (PA)", "PA") } };
+				CommonHelper.SelectItem(combo, "PA");
+				Assert.Equal(1, combo.SelectedIndex);
 				var read = ParameterHelper.Read(connection);
 				Assert.Equal("FS", read.DocumentType);
 				Assert.False(read.NotActiveProducts);
@@ -147,8 +150,9 @@ namespace Nexo2PSS.Tests
 					Assert.Equal(Convert.ToInt32(command.ExecuteScalar()), all);
 
 				var month = new DateTime(today.Year, today.Month, 1);
+				var monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
 				var ranges = new[] {
-					(1, today.AddDays(-(int)today.DayOfWeek), today.AddDays(7 - (int)today.DayOfWeek)),
+					(1, monday, monday.AddDays(6)),
 					(2, month, month.AddMonths(1).AddDays(-1)),
 					(3, new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1), new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1).AddMonths(3).AddDays(-1)),
 					(4, new DateTime(today.Year, 1, 1), new DateTime(today.Year, 12, 31)),
@@ -160,6 +164,14 @@ namespace Nexo2PSS.Tests
 					Assert.All(Dates(form), d => Assert.InRange(d.Date, from, to));
 					Assert.Equal(allDates.Count(d => d.Date >= from && d.Date <= to), Grid(form).Count);
 				}
+
+				// a load that fails (the connection is lost) leaves the next period change working
+				connection.Close();
+				Assert.ThrowsAny<InvalidOperationException>(() => Get<ToolStripMenuItem>(form, "mnOdswiez").PerformClick());
+				connection.Open();
+				Period(form, 9);
+				Assert.Equal(all, Grid(form).Count);
+				Assert.Equal("", Get<ToolStripLabel>(form, "lOkres").Text);
 			}
 		}
 
@@ -244,12 +256,18 @@ namespace Nexo2PSS.Tests
 				filter.txtNumerDo.Text = "3";
 				Call(form, "DoFilter");
 				Assert.Equal(rows.Count(r => (int)r["w_Nr"] >= 2 && (int)r["w_Nr"] <= 3), view.Count);
+				filter.txtNumerOd.Text = "x2";
+				Call(form, "DoFilter");
+				Assert.Equal(rows.Count(r => (int)r["w_Nr"] <= 3), view.Count);
 				filter.txtNumerOd.Text = filter.txtNumerDo.Text = "";
 
 				var name = (string)rows[0]["w_Kontrahent"];
 				filter.txtKontrahent.Text = name.Substring(1, 3).ToLower();
 				Call(form, "DoFilter");
 				Assert.Equal(rows.Count(r => ((string)r["w_Kontrahent"]).ToLower().Contains(name.Substring(1, 3).ToLower())), view.Count);
+				filter.txtKontrahent.Text = "Jan*ski";
+				Call(form, "DoFilter");
+				Assert.Empty(view);
 				filter.txtKontrahent.Text = "";
 
 				var value = (decimal)rows[0]["w_WartBrutto"];
@@ -332,6 +350,12 @@ namespace Nexo2PSS.Tests
 				Assert.NotEmpty(lines);
 				Assert.All(lines, l => Assert.Equal(visible.Substring(visible.IndexOf(' ') + 1), l.Split(':')[11]));
 				Assert.All(lines, l => Assert.Equal(Contractor(connection, "PW.PoleWlasne1", visible), l.Split(':')[14]));
+
+				// a line that cannot be written (no such client symbol field) leaves the next export working
+				SaveParameters(Parameters(klientSymbol: "PoleWlasne9"));
+				Assert.ThrowsAny<ArgumentException>(() => Export(form, out boxes));
+				SaveParameters(Parameters());
+				Assert.NotNull(Export(form, out boxes));
 
 				SaveParameters(Parameters(alias: ""));
 				Assert.Null(Export(form, out boxes));
