@@ -306,10 +306,7 @@ namespace Dalrilin
                     // row data, and may replace any of them before drawing.
                     Grid.ColumnPaintCtrlArgs e = new Grid.ColumnPaintCtrlArgs();
                     e.strval = str;
-                    if (fs != FontStyle.Regular)
-                        e.font = font;
-                    else
-                        e.font = ColumnFont;
+                    e.font = font;
                     e.draw = ptext;
                     e.format = strformat;
                     // Row data and column metadata are indexed with the same RowNum and ListNumber
@@ -332,10 +329,7 @@ namespace Dalrilin
                 {
                     GridView.ColumnPaintCtrlArgs e = new GridView.ColumnPaintCtrlArgs();
                     e.strval = str;
-                    if (fs != FontStyle.Regular)
-                        e.font = font;
-                    else
-                        e.font = ColumnFont;
+                    e.font = font;
                     e.draw = ptext;
                     e.format = strformat;
                     e.data = gridview.dataView[RowNum].Row.ItemArray;

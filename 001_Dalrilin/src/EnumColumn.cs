@@ -265,14 +265,7 @@ namespace Dalrilin
                     {
                         Grid.ColumnPaintCtrlArgs ce = new Grid.ColumnPaintCtrlArgs();
                         ce.strval = strval;
-                        if (style == FontStyle.Regular)
-                        {
-                            ce.font = ColumnFont;
-                        }
-                        else
-                        {
-                            ce.font = font;
-                        }
+                        ce.font = font;
                         ce.draw = foreBrush;
                         ce.format = format;
                         ce.data = grid.dataView[RowNum].Row.ItemArray;
@@ -295,14 +288,7 @@ namespace Dalrilin
                     {
                         GridView.ColumnPaintCtrlArgs ce = new GridView.ColumnPaintCtrlArgs();
                         ce.strval = strval;
-                        if (style == FontStyle.Regular)
-                        {
-                            ce.font = ColumnFont;
-                        }
-                        else
-                        {
-                            ce.font = font;
-                        }
+                        ce.font = font;
                         ce.draw = foreBrush;
                         ce.format = format;
                         ce.data = gridview.dataView[RowNum].Row.ItemArray;

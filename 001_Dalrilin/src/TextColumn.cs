@@ -254,14 +254,7 @@ namespace Dalrilin
                 {
                     Dalrilin.Grid.ColumnPaintCtrlArgs ce = new Grid.ColumnPaintCtrlArgs();
                     ce.strval = strval;
-                    if (style == FontStyle.Regular)
-                    {
-                        ce.font = ColumnFont;
-                    }
-                    else
-                    {
-                        ce.font = font;
-                    }
+                    ce.font = font;
                     ce.draw = foreBrush;
                     ce.format = format;
                     ce.data = grid.dataView[rowNum].Row.ItemArray;
@@ -285,14 +278,7 @@ namespace Dalrilin
                 {
                     Dalrilin.GridView.ColumnPaintCtrlArgs ce = new GridView.ColumnPaintCtrlArgs();
                     ce.strval = strval;
-                    if (style == FontStyle.Regular)
-                    {
-                        ce.font = ColumnFont;
-                    }
-                    else
-                    {
-                        ce.font = font;
-                    }
+                    ce.font = font;
                     ce.draw = foreBrush;
                     ce.format = format;
                     ce.data = gridview.dataView[rowNum].Row.ItemArray;
