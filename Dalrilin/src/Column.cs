@@ -10,41 +10,41 @@ namespace Dalrilin
 	/// </summary>
 	public class Column
 	{
-		// kolejnoœæ kolumn w tabeli
+		// kolejność kolumn w tabeli
 		public int Number;
-		// etykieta w nag³owku tabeli
+		// etykieta w nagłowku tabeli
 		public string Caption;
 		// Nazwa kolumny
 		public string Name;
 		// Nazwa tabeli(encji)
 		public string Table;
-		// minimalna szerokoœæ kolumny. Kiedy Width=0 kolumna jest ukryta.
+		// minimalna szerokość kolumny. Kiedy Width=0 kolumna jest ukryta.
 		public int Width;
-		// szerokoœæ domyœlna
+		// szerokość domyślna
 		public int DefWidth;
-		// zapas na prawo od najd³u¿szego tekstu
+		// zapas na prawo od najdłuższego tekstu
 		public int CellPadding;
-		// tablica aktualnych wartoœci
+		// tablica aktualnych wartości
 		public string[] Posibilities;
-		// obiekt wyposa¿ony w wektor ikon. Jeœli istnieje wyœwietla grafikê, jeœli nie tekst
+		// obiekt wyposażony w wektor ikon. Jeśli istnieje wyświetla grafikę, jeśli nie tekst
 		public ImageList Images;
-		// czy kolumna ma mo¿liwoœæ filtrowania
+		// czy kolumna ma możliwość filtrowania
 		public bool Filtrable;
-		// typ wartoœci
+		// typ wartości
 		public Type Type;
-		// czcionka w nag³ówku
+		// czcionka w nagłówku
 		public Font Font;
-		// Formatowanie Wyœwietlania Danych
+		// Formatowanie Wyświetlania Danych
 		public DataExpose DataView;
 		// wzorzec tekstu przy filtrowaniu
 		public string RegExpPattern;
 		public string StringFormat;		// "d2"
 		public StringAlignment StringAlignment;
-		// aktualizacja obiektu wyœwietlaj¹cego bez koniecznoœci powtórnego wywo³ania Refresh
+		// aktualizacja obiektu wyświetlającego bez konieczności powtórnego wywołania Refresh
 		public bool RealTimeRefresh = false;
-		// wskaŸnik do obiektu zawieraj¹cego filtr dla danej kolumny
+		// wskaźnik do obiektu zawierającego filtr dla danej kolumny
 		public Dalrilin.Filter ChildFilter;
-		// nazwa filtra dla tej kolumny jeœli istnieje
+		// nazwa filtra dla tej kolumny jeśli istnieje
 		public string ChildFilterName;
 	}
 	
@@ -54,7 +54,7 @@ namespace Dalrilin
 	public class ColumnColection : CollectionBase
 	{
 		/// <summary>
-		/// Kolekcja obiektów okreœlaj¹ca relacje pomiêdzy tabelami
+		/// Kolekcja obiektów określająca relacje pomiędzy tabelami
 		/// </summary>
 		public class RelationCollection : System.Collections.CollectionBase
 		{
@@ -94,7 +94,7 @@ namespace Dalrilin
 			}
 
 			/// <summary>
-			/// Relacja pomiêdzy dwiema tabelami
+			/// Relacja pomiędzy dwiema tabelami
 			/// </summary>
 			private class Relation
 			{
@@ -128,12 +128,12 @@ namespace Dalrilin
 		}
 
 		/// <summary>
-		/// Czy obiekt dzieli siê na wiele tabel?
+		/// Czy obiekt dzieli się na wiele tabel?
 		/// </summary>
 		public ColumnColection.RelationCollection Relations;
 
 		/// <summary>
-		/// G³ówna tabela w obiekcie
+		/// Główna tabela w obiekcie
 		/// </summary>
 		public string MainTableName;
 
@@ -215,8 +215,8 @@ namespace Dalrilin
 			c.Filtrable = Filtrable;
 			c.Images = Images;
 		}
-		//ustala w³aœciwoœci kolumn w g³ównej tabeli
-		//w³aœciwoœci s¹ przechowywane w osobnym obiekcie kolumny
+		//ustala właściwości kolumn w głównej tabeli
+		//właściwości są przechowywane w osobnym obiekcie kolumny
 		public void BindColumn(bool RealTimeRefresh, string Name, Control DataView, string NullValue)
 		{
 			TextExpose e = new TextExpose(DataView);
@@ -244,24 +244,24 @@ namespace Dalrilin
 			column.RealTimeRefresh = RealTimeRefresh;
 		}
 
-		//ustala w³aœciwoœci kolumn w g³ównej tabeli
-		//w³aœciwoœci s¹ przechowywane w osobnym obiekcie kolumny
+		//ustala właściwości kolumn w głównej tabeli
+		//właściwości są przechowywane w osobnym obiekcie kolumny
 		public void BindColumn(bool RealTimeRefresh, string Name, Control DataView)
 			{ BindColumn(RealTimeRefresh, Name, DataView, ""); }
 
-		//ustala w³aœciwoœci kolumn w g³ównej tabeli
-		//w³aœciwoœci s¹ przechowywane w osobnym obiekcie kolumny
+		//ustala właściwości kolumn w głównej tabeli
+		//właściwości są przechowywane w osobnym obiekcie kolumny
 		public void BindColumn(string Name, ComboBox DataView)
 		{ this[Name].DataView = new EnumExpose(DataView); }
 		
-		//ustala w³aœciwoœci kolumn w g³ównej tabeli
-		//w³aœciwoœci s¹ przechowywane w osobnym obiekcie kolumny
+		//ustala właściwości kolumn w głównej tabeli
+		//właściwości są przechowywane w osobnym obiekcie kolumny
 		public void BindColumn(string Name, DateTimePicker DataView)
 		{ this[Name].DataView = new DateExpose(DataView); }
 		
-		//ustala w³aœciwoœci kolumn w tabeli np podrzêdnej w wyniku relacji
-		//w³aœciwoœci s¹ przechowywane w osobnym obiekcie kolumny
-		//argument Name powy¿szych proceduri zastêpowany jest nazw¹ klasy.kolumny
+		//ustala właściwości kolumn w tabeli np podrzędnej w wyniku relacji
+		//właściwości są przechowywane w osobnym obiekcie kolumny
+		//argument Name powyższych proceduri zastępowany jest nazwą klasy.kolumny
 		public void BindColumn(string Name, ComboBox DataView, string DataRelationIDField, string dstIDField)
 		{
 			// Also adds an Int64 column named "MainTable.Field" bound to the same combo, so the id

@@ -6,7 +6,7 @@ using System.IO;
 namespace Dalrilin
 {
 	/// <summary>
-	/// Formularz wyœwietlany po wyborze w menu ustawieñ filtrów 
+	/// Formularz wyświetlany po wyborze w menu ustawień filtrów 
 	/// </summary>
 	public class FilterForm : System.Windows.Forms.Form
 	{
@@ -134,7 +134,7 @@ namespace Dalrilin
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;		
 		}
 
-		//obsluga naciœniêcia Enter i Escape
+		//obsluga naciśnięcia Enter i Escape
 		private void FilterForm_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			switch(e.KeyCode)
@@ -154,7 +154,7 @@ namespace Dalrilin
 			}
 		}
 
-		// wywo³anie formularza i ustawienie filtrów
+		// wywołanie formularza i ustawienie filtrów
 		public void OpenFilter()
 		{
 			if(this.ShowDialog() == DialogResult.OK)
@@ -164,7 +164,7 @@ namespace Dalrilin
 		#region interna klasa filtrów oraz ich kolekcji
 /// <summary>
 /// Klasa FilterControl 
-/// zarz¹dza filtrem, stanowi wzorzec kontrolki
+/// zarządza filtrem, stanowi wzorzec kontrolki
 /// </summary>
 		private abstract class FilterControl
 		{
@@ -277,7 +277,7 @@ namespace Dalrilin
 
 
 /// <summary>
-/// Klasa NumberControl rozszerza FilterControl w sekcjê liczby ca³kowitej
+/// Klasa NumberControl rozszerza FilterControl w sekcję liczby całkowitej
 /// </summary>
 		private class NumberControl : FilterControl
 		{
@@ -381,7 +381,7 @@ namespace Dalrilin
 
 /// <summary>
 /// Klasa EnumControl rozszerza FilterControl w sekcji wyli, czyli zbioru tekstów
-/// reprezentowanych przez liczby ca³kowite
+/// reprezentowanych przez liczby całkowite
 /// </summary>
 		private class EnumControl : FilterControl
 		{
@@ -561,7 +561,7 @@ namespace Dalrilin
 		private class FilterControlCollection
 		{
 /// <summary>
-/// Implementacja obs³ugi listy FilterControl
+/// Implementacja obsługi listy FilterControl
 /// </summary>
 		private class Lista
 			{
@@ -632,7 +632,7 @@ namespace Dalrilin
 		#endregion
 
 		/// <summary>
-		/// Zwolnienie wszystkich zasobów u¿ywanych przez t¹ procedurê.
+		/// Zwolnienie wszystkich zasobów używanych przez tą procedurę.
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
@@ -648,8 +648,8 @@ namespace Dalrilin
 
 		#region Windows Form Designer generated code
 		/// <summary>
-		/// Wymagana metoda obs³ugi projektanta - nie nale¿y modyfikowaæ
-		/// jej zawartoœci w edytorze kodu.
+		/// Wymagana metoda obsługi projektanta - nie należy modyfikować
+		/// jej zawartości w edytorze kodu.
 		/// </summary>
 		private void InitializeComponent()
 		{

@@ -62,12 +62,12 @@ private long InsertValue(Object Value)
 	str+=" ("+MainColumn.Name+") VALUES ('";
 	str+=Value.ToString().Replace("\\","\\\\").Replace("'","''")+"')";
 	Connection.GetObject("Instynkt:InsertQuery",str);
-	// teraz musze pobraæ _index przypisany temu kontrolerowi
+	// teraz musze pobrać _index przypisany temu kontrolerowi
 	str="SELECT LAST_INSERT_ID() FROM "+Connection.TableName;
 	long _last=Convert.ToInt64(Connection.GetObject("Instynkt:InsertQuery:GetLast",str));
 	if(AdditionalFields!=null && AdditionalFields!="")
 	{
-		// jeœli wpisuje sie jakie inne wartosci, np dodane przez wspistujacego
+		// jeśli wpisuje sie jakie inne wartosci, np dodane przez wspistujacego
 		str="UPDATE "+Connection.TableName+" SET ";
 		str+=AdditionalFields+" WHERE ";
 		str+=Connection.IDFieldName+"="+_last.ToString();
