@@ -252,7 +252,7 @@ namespace Dalrilin
             SizeF size = new SizeF(20, 12);
             // The measured size is a constant 20x12, so the header text does not change the
             // minimum.
-            MinWidth = size.Width < 20 ? 20 : MinWidth = (int)size.Width;
+            MinWidth = size.Width < 20 ? 20 : (int)size.Width;
         }
     }
 }

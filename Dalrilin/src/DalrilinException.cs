@@ -25,7 +25,6 @@ namespace Dalrilin {
 		}
 		private void Write(string FunMsg) {
 			//wejsciowe dane
-			String m_StackTrace = Environment.StackTrace;
 			long timetick = Environment.TickCount/1000;
 			long hour = timetick/3600;
 			timetick-=hour*3600;

@@ -297,7 +297,7 @@ namespace Dalrilin
                 strformat.Alignment = StringAlignment;
                 // The text rectangle is shifted right by CellPadding and narrowed by the same
                 // amount, so padding applies to the left edge only.
-                RectangleF Rect = new RectangleF((float)(Bounds.X + CellPadding), (float)(Bounds.Y), (float)(Bounds.Width - CellPadding), Bounds.Height);
+                RectangleF Rect = new RectangleF(Bounds.X + CellPadding, Bounds.Y, Bounds.Width - CellPadding, Bounds.Height);
                 Font font = fs != FontStyle.Regular ? new Font(ColumnFont, fs) : ColumnFont;
 
                 if (grid != null && grid.ColumnPaintCtrl != null)

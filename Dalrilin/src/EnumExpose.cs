@@ -55,7 +55,7 @@ namespace Dalrilin
 	mEnum.SelectedIndex=(int)((long)data)-this.ShiftIndex;
 	break;
 	case "System.Int16":
-	mEnum.SelectedIndex=(int)((short)data);
+	mEnum.SelectedIndex=(short)data;
 	break;
 	default:
 	MessageBox.Show("Unknown EnumExpose format: "+ValueType.ToString());

@@ -536,12 +536,10 @@ namespace Dalrilin
 					case 4: st = date1.Value;
 						en = st.AddDays(1);	
 						break;
-					case 5:	DateTime dt = date1.Value;
-						st = dt.AddDays(1-date1.Value.Day);
+					case 5:	st = date1.Value.AddDays(1-date1.Value.Day);
 						en = st.AddMonths(1);
 						break;
-					case 6:	DateTime dt2 = date1.Value;
-						st = dt2.AddDays(1-date1.Value.Day);
+					case 6:	st = date1.Value.AddDays(1-date1.Value.Day);
 						st = st.AddMonths(1-st.Month);
 						en = st.AddYears(1);
 						break;

@@ -327,7 +327,7 @@ namespace Dalrilin
 
 		public void AutoBindColumn(string Name, CheckBox DataView) //przeciazenie do obslugi CheckState
 		{
-			Connection.Columns.BindColumn(true, Name, (Control)DataView);
+			Connection.Columns.BindColumn(true, Name, DataView);
 		}
 
 		public void AutoBindColumn(string Name, Filter ChildFilter, string ChildFilterName)
@@ -449,7 +449,7 @@ namespace Dalrilin
 					
 						
 						if(W==null)
-							Save.SetValue(c.Caption, (object)c.Width);
+							Save.SetValue(c.Caption, c.Width);
 						else
 							c.Width=(int)W;
 						Save.Close();
@@ -801,7 +801,7 @@ namespace Dalrilin
 
 			// The table can have more rows than Rows tracks, so only tracked rows are visited.
 			if(TempCount>Rows.Count)//gdy dodano rekord, sa w kontrolce rekordy, a w gridvieu nie
-				TempCount=(int)Rows.Count;
+				TempCount=Rows.Count;
 
 			for(int i=0; i<TempCount; i++)
 			{

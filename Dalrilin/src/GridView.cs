@@ -115,14 +115,14 @@ this.flowTimer.Tick += new System.EventHandler(this.flowTimer_Tick);
 //TableStyle
 //
 this.TableStyle.AllowSorting = false;
-this.TableStyle.AlternatingBackColor = System.Drawing.Color.FromArgb(Int32.Parse("240"), Int32.Parse("240"), Int32.Parse("240"));
+this.TableStyle.AlternatingBackColor = System.Drawing.Color.FromArgb(240, 240, 240);
 this.TableStyle.BackColor = System.Drawing.Color.White;
 this.TableStyle.ColumnHeadersVisible = true;
 this.TableStyle.DataGrid = this;
 this.TableStyle.ForeColor = this.ForeColor;
-this.TableStyle.GridLineColor = System.Drawing.Color.FromArgb(Int32.Parse("231"), Int32.Parse("231"), Int32.Parse("234"));
+this.TableStyle.GridLineColor = System.Drawing.Color.FromArgb(231, 231, 234);
 this.TableStyle.HeaderBackColor = System.Drawing.Color.FromArgb(190, 190, 194);
-this.TableStyle.HeaderForeColor = System.Drawing.Color.FromArgb(Int32.Parse("0"), Int32.Parse("0"), Int32.Parse("0"));
+this.TableStyle.HeaderForeColor = System.Drawing.Color.FromArgb(0, 0, 0);
 this.TableStyle.ReadOnly = true;
 this.TableStyle.RowHeadersVisible = false;
 this.TableStyle.RowHeaderWidth = 0;
@@ -133,24 +133,24 @@ this.TableStyle.SelectionForeColor = System.Drawing.Color.Yellow;
 //
 this.Controls.Add(this.flowEdit);
 this.AllowSorting = false;
-this.AlternatingBackColor = System.Drawing.Color.FromArgb(Int32.Parse("247"), Int32.Parse("247"), Int32.Parse("248"));
-this.BackColor = System.Drawing.Color.FromArgb(Int32.Parse("255"), Int32.Parse("255"), Int32.Parse("255"));
+this.AlternatingBackColor = System.Drawing.Color.FromArgb(247, 247, 248);
+this.BackColor = System.Drawing.Color.FromArgb(255, 255, 255);
 this.BackgroundColor = System.Drawing.SystemColors.Control;
 this.BorderStyle = System.Windows.Forms.BorderStyle.None;
 this.CaptionVisible = false;
 this.ColumnHeadersVisible = true;
 this.DataMember = "";
 this.FlatMode = true;
-this.ForeColor = System.Drawing.Color.FromArgb(Int32.Parse("0"), Int32.Parse("0"), Int32.Parse("0"));
-this.GridLineColor = System.Drawing.Color.FromArgb(Int32.Parse("231"), Int32.Parse("231"), Int32.Parse("234"));
+this.ForeColor = System.Drawing.Color.FromArgb(0, 0, 0);
+this.GridLineColor = System.Drawing.Color.FromArgb(231, 231, 234);
 this.HeaderBackColor = System.Drawing.Color.FromArgb(190, 190, 194);
 this.HeaderFont = (System.Drawing.Font)this.Font.Clone();
 this.HeaderForeColor = System.Drawing.SystemColors.ControlText;
 this.Name = "Grid";
 this.ReadOnly = true;
 this.RowHeadersVisible = false;
-this.SelectionBackColor = System.Drawing.Color.FromArgb(Int32.Parse("178"), Int32.Parse("180"), Int32.Parse("191"));
-this.SelectionForeColor = System.Drawing.Color.FromArgb(Int32.Parse("0"), Int32.Parse("0"), Int32.Parse("0"));
+this.SelectionBackColor = System.Drawing.Color.FromArgb(178, 180, 191);
+this.SelectionForeColor = System.Drawing.Color.FromArgb(0, 0, 0);
 this.Size = new System.Drawing.Size(336, 240);
 this.TableStyles.Add(this.TableStyle);
 this.TabStop = false;
@@ -351,7 +351,7 @@ return;
 int mHeight = (int)(this.Font.GetHeight() * 1.25);
 // The 18 px offset is taken as the header height; dividing by the row index spreads the drag over
 // all rows above.
-this.RowHeight = (int)((e.Y - 18) / ResizeRow);
+this.RowHeight = (e.Y - 18) / ResizeRow;
 if (RowHeight < mHeight)
 RowHeight = mHeight;
 else
@@ -504,9 +504,7 @@ flowTimer.Stop();
 if ((flowTimer.Interval == 1000)) {
 // first chartypein
 {
-// Despite its name, this holds a row index.
-int col = CurrentRowIndex;
-string source = this[col, SortedColumn].ToString();
+string source = this[CurrentRowIndex, SortedColumn].ToString();
 string input = flowEdit.Text;
 int r = 0;
 for (; r < input.Length && r < source.Length; r++) {

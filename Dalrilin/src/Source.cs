@@ -532,8 +532,7 @@ namespace Dalrilin {
 		private string MyString(object ob) {
 			string dat;
 
-			string st = ob.GetType().ToString();
-			switch(st) {
+			switch(ob.GetType().ToString()) {
 				case "System.Decimal": dat=((decimal)ob).ToString(new CultureInfo("en-US")); break;
 				case "System.Double": dat=((double)ob).ToString(new CultureInfo("en-US")); break;
 				case "System.Single": dat=((float)ob).ToString(new CultureInfo("en-US")); break;

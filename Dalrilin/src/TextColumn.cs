@@ -248,7 +248,7 @@ namespace Dalrilin
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment;
                 // Text starts CellPadding pixels in, and the width shrinks by the same amount.
-                RectangleF InflatedBounds = new RectangleF(bounds.X + CellPadding, bounds.Y, bounds.Width - +CellPadding, bounds.Height);
+                RectangleF InflatedBounds = new RectangleF(bounds.X + CellPadding, bounds.Y, bounds.Width - CellPadding, bounds.Height);
                 Font font = style == FontStyle.Regular ? ColumnFont : new Font(ColumnFont, style);
                 if (grid != null && grid.ColumnPaintCtrl != null)
                 {

@@ -28,7 +28,7 @@ namespace Nexo2PSS
 		
 		public static void Long_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (e.KeyChar == (char)8)
+			if (e.KeyChar == (char)Keys.Back)
 			{
 				e.Handled = false;
 			}
@@ -102,7 +102,7 @@ namespace Nexo2PSS
 					}
 					break;
 				default:
-					if (e.KeyChar == (char)8)
+					if (e.KeyChar == (char)Keys.Back)
 					{
 						e.Handled = false;
 					}

@@ -46,7 +46,7 @@ namespace Nexo2PSS.Helpers
             System.Text.UTF8Encoding encoding           = new UTF8Encoding();
             info.AddValue("DataSource", Convert.ToBase64String(encoding.GetBytes(DataSource)));
             
-            info.AddValue("IntegratedSecurity", (Boolean)IntegratedSecurity);
+            info.AddValue("IntegratedSecurity", IntegratedSecurity);
             info.AddValue("User", Convert.ToBase64String(encoding.GetBytes(User)));
             info.AddValue("Password", Convert.ToBase64String(encoding.GetBytes(Password)));
             info.AddValue("Database", Convert.ToBase64String(encoding.GetBytes(Database)));
