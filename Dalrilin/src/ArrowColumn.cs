@@ -92,14 +92,14 @@ namespace Dalrilin
         private void DrawArrow(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
         {
             SolidBrush b;
-            bool flag = false;
+            bool issel = false;
             if (grid != null)
             {
                 if (grid.Selectable)
                 {
                     if (RowNum == grid.CurrentCell.RowNumber)
                     {
-                        flag = true;
+                        issel = true;
                     }
                 }
             }
@@ -109,15 +109,15 @@ namespace Dalrilin
                 {
                     if (gridview.Multiselect)
                     {
-                        flag = gridview.SelectedRowsId.Contains(RowNum);
+                        issel = gridview.SelectedRowsId.Contains(RowNum);
                     }
                     else
                     {
-                        flag = RowNum == gridview.CurrentCell.RowNumber;
+                        issel = RowNum == gridview.CurrentCell.RowNumber;
                     }
                 }
             }
-            if (flag)
+            if (issel)
             {
                 b = new SolidBrush(DataGridTableStyle.SelectionBackColor);
                 g.FillRectangle(b, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);

@@ -131,14 +131,14 @@ namespace Dalrilin
         {
             FontStyle style = FontStyle.Regular;
             SolidBrush foreBrush, backBrush;
-            bool flag = false;
+            bool issel = false;
             if (grid != null)
             {
                 if (grid.Selectable)
                 {
                     if (RowNum == grid.CurrentCell.RowNumber)
                     {
-                        flag = true;
+                        issel = true;
                     }
                 }
             }
@@ -148,15 +148,15 @@ namespace Dalrilin
                 {
                     if (gridview.Multiselect)
                     {
-                        flag = gridview.SelectedRowsId.Contains(RowNum);
+                        issel = gridview.SelectedRowsId.Contains(RowNum);
                     }
                     else
                     {
-                        flag = RowNum == gridview.CurrentCell.RowNumber;
+                        issel = RowNum == gridview.CurrentCell.RowNumber;
                     }
                 }
             }
-            if (flag)
+            if (issel)
             {
                 foreBrush = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                 backBrush = new SolidBrush(DataGridTableStyle.SelectionBackColor);
@@ -274,12 +274,12 @@ namespace Dalrilin
                         // The handler can rewrite ce, but a selected row always keeps the
                         // selection text colour.
                         grid.ColumnPaintCtrl(this, ce);
-                        if (flag)
+                        if (issel)
                         {
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
-                        if (flag)
+                        if (issel)
                         {
                             ce.draw.Dispose();
                         }
@@ -295,12 +295,12 @@ namespace Dalrilin
                         ce.grid = gridview;
                         ce.style = this;
                         gridview.ColumnPaintCtrl(this, ce);
-                        if (flag)
+                        if (issel)
                         {
                             ce.draw = new SolidBrush(DataGridTableStyle.SelectionForeColor);
                         }
                         g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
-                        if (flag)
+                        if (issel)
                         {
                             ce.draw.Dispose();
                         }

@@ -676,7 +676,7 @@ namespace Dalrilin
 			Temp.AllowEdit=true;
 			Temp.AllowNew=true;
 
-			int Enid=0;
+			int IdIndex=0;
 
 			DataRowCollection TempRows=Changes.Table.Rows;
 			DataRowCollection RealRows=dataView.Table.Rows;
@@ -688,8 +688,8 @@ namespace Dalrilin
 			for(int i=0; i<RealRows.Count; i++)
 			{
 				if(Next<TempRows.Count
-					&& (long)RealRows[i].ItemArray[Enid]==
-					   (long)TempRows[Next].ItemArray[Enid]
+					&& (long)RealRows[i].ItemArray[IdIndex]==
+					   (long)TempRows[Next].ItemArray[IdIndex]
 					&& i < Rows.State.Length  && (int)Rows.State[i]==(int)RowState.Unchanged
 					)
 				{

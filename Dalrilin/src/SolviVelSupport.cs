@@ -152,10 +152,10 @@ namespace Dalrilin
             int idMin = State.Length;
             if (NewSize < State.Length)
                 idMin = NewSize;
-            RowState[] SOLD = new RowState[NewSize];
+            RowState[] Resized = new RowState[NewSize];
             for (int i = 0; i < idMin; i++)
-                SOLD[i] = State[i];
-            State = SOLD;
+                Resized[i] = State[i];
+            State = Resized;
         }
 
         /// <summary>

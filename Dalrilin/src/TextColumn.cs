@@ -114,23 +114,23 @@ namespace Dalrilin
         {
             FontStyle style = FontStyle.Regular;
             SolidBrush foreBrush, backBrush;
-            bool flag = false;
+            bool issel = false;
             if (grid != null)
             {
-                flag = grid.Selectable && rowNum == grid.CurrentCell.RowNumber;
+                issel = grid.Selectable && rowNum == grid.CurrentCell.RowNumber;
             }
             else if ((gridview != null) && gridview.Selectable)
             {
                 if (gridview.Multiselect)
                 {
-                    flag = gridview.SelectedRowsId.Contains(rowNum);
+                    issel = gridview.SelectedRowsId.Contains(rowNum);
                 }
                 else
                 {
-                    flag = rowNum == gridview.CurrentCell.RowNumber;
+                    issel = rowNum == gridview.CurrentCell.RowNumber;
                 }
             }
-            if (flag)
+            if (issel)
             {
                 foreBrush = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                 backBrush = new SolidBrush(this.DataGridTableStyle.SelectionBackColor);
@@ -264,12 +264,12 @@ namespace Dalrilin
                     // drawing. On a selected row the brush is then reset to the selection colour,
                     // so selected text colour cannot be changed by the handler.
                     grid.ColumnPaintCtrl(this, ce);
-                    if (flag)
+                    if (issel)
                     {
                         ce.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     }
                     g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
-                    if (flag)
+                    if (issel)
                     {
                         ce.draw.Dispose();
                     }
@@ -285,12 +285,12 @@ namespace Dalrilin
                     ce.grid = gridview;
                     ce.style = this;
                     gridview.ColumnPaintCtrl(this, ce);
-                    if (flag)
+                    if (issel)
                     {
                         ce.draw = new SolidBrush(this.DataGridTableStyle.SelectionForeColor);
                     }
                     g.DrawString(ce.strval, ce.font, ce.draw, InflatedBounds, ce.format);
-                    if (flag)
+                    if (issel)
                     {
                         ce.draw.Dispose();
                     }
