@@ -10,7 +10,7 @@ using static Nexo2PSS.Tests.TestSupport;
 
 namespace Nexo2PSS.Tests
 {
-	/// <summary>Jobs L1-L6 of the Dalrilin library against the example's database DalrilinDemo.</summary>
+	/// <summary>The Dalrilin library's grids, filter dialog and lookup box against the example's database DalrilinDemo.</summary>
 	public class DalrilinTests
 	{
 		const string Cs = "Server=127.0.0.1;Port=3306;Database=DalrilinDemo;User ID=dalrilin;Password=dalrilin";
@@ -54,7 +54,7 @@ namespace Nexo2PSS.Tests
 			return grid;
 		}
 
-		// L2: the details form's controls give a field back in the type its column asks for, an
+		// The details form's controls give a field back in the type its column asks for, an
 		// empty box as zero, and a checked combo box is read as a control.
 		[Fact]
 		public void Expose_GetValue_GivesColumnType()
@@ -76,7 +76,7 @@ namespace Nexo2PSS.Tests
 			}));
 		}
 
-		// L2/L4: Create shows every visible row of the table; an UPDATE by another client appears on
+		// Create shows every visible row of the table; an UPDATE by another client appears on
 		// the next synchronization, and the grid still follows clicks afterwards.
 		[Fact]
 		public void GridCreate_ShowsRows_FollowsOtherClients()
@@ -135,7 +135,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L1/L2: a row height stored as the drag stores it sizes the rows on the next Create, and
+		// A row height stored as the drag stores it sizes the rows on the next Create, and
 		// ResetPrefs brings them back to the height from the fonts.
 		[Fact]
 		public void GridCreate_SizesRowsByStoredHeight_ResetPrefsRestores()
@@ -158,7 +158,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L2/L3: a master Grid over producenci drives a detail Grid over towary through a child
+		// A master Grid over producenci drives a detail Grid over towary through a child
 		// filter; both grids are on the form before either is set up, as Designer code adds them.
 		[Fact]
 		public void MasterGrid_FiltersDetailGrid_ByCurrentRow()
@@ -202,7 +202,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L3: an add or an edit that nothing handles (no details form, no handler) frees the row
+		// An add or an edit that nothing handles (no details form, no handler) frees the row
 		// it locked and lets automatic synchronization run again.
 		[Fact]
 		public void GridRowEditing_Unhandled_FreesRowAndResumesSync()
@@ -227,7 +227,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L2/L3: a new row is allocated, filled (text with _ and %, a date) and deleted through
+		// A new row is allocated, filled (text with _ and %, a date) and deleted through
 		// Source, and the status locks keep a second Source out of an edited row. A column is
 		// found by name, the first one too, and a missing one names itself in the message.
 		[Fact]
@@ -273,7 +273,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L5: each control type of the filter dialog builds a filter the grid's view applies
+		// Each control type of the filter dialog builds a filter the grid's view applies
 		// like the same condition in SQL; every control lies inside its row, and the buttons inside
 		// the dialog when a column gets no control.
 		[Fact]
@@ -318,7 +318,7 @@ namespace Nexo2PSS.Tests
 			Assert.InRange(buttons.Top + buttons.Controls[0].Bottom, 0, small.ClientSize.Height);
 		}
 
-		// L6: typing lists matching names from the lookup table, picking one fills the bound id;
+		// Typing lists matching names from the lookup table, picking one fills the bound id;
 		// a name column containing "as" is found; a new name is inserted only with the privilege.
 		[Fact]
 		public void Instynkt_ListsPicksAndInsertsLookupValues()
@@ -366,7 +366,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// L1: typing in a column sorted descending moves to the last row when only it matches.
+		// Typing in a column sorted descending moves to the last row when only it matches.
 		[Fact]
 		public void GridView_DescendingTypeAhead_ReachesLastRow()
 		{

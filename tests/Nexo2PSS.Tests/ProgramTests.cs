@@ -14,7 +14,7 @@ using static Nexo2PSS.Tests.TestSupport;
 
 namespace Nexo2PSS.Tests
 {
-	/// <summary>Jobs P1-P6 of the program, through its own forms, against the demo database.</summary>
+	/// <summary>The program's connection, parameters, document list, filter and export, through its own forms, against the demo database.</summary>
 	public class ProgramTests
 	{
 		static readonly string ExportDirectory = Path.Combine(Path.GetTempPath(), "nexo2pss-export");
@@ -30,7 +30,7 @@ namespace Nexo2PSS.Tests
 			using (var connection = Open()) ParameterHelper.Write(connection, parameters);
 		}
 
-		// P1: the start dialog refuses a wrong password, saves config.tcf on success, frmMain reads it
+		// The start dialog refuses a wrong password, saves config.tcf on success, frmMain reads it
 		// and passes its NIP/date check; a second start shows the saved settings; Cancel ends.
 		[Fact]
 		public void Connect_RefusesWrongPassword_SavesSettings_OpensMainWindow()
@@ -81,7 +81,7 @@ namespace Nexo2PSS.Tests
 			Assert.False(missing.ConnectionTest());
 		}
 
-		// P2: values written by the dialog come back on reopening; the folder is in the registry and the
+		// Values written by the dialog come back on reopening; the folder is in the registry and the
 		// JSON in ParametryOnline leaves false flags out.
 		[Fact]
 		public void Parameters_DialogSavesAndShowsValues_FalseFlagLeftOutOfJson()
@@ -130,7 +130,7 @@ namespace Nexo2PSS.Tests
 
 		static void Period(frmSprzedaz form, int index) => Get<ToolStripComboBox>(form, "tcmbOkres").ComboBox.SelectedIndex = index;
 
-		// P3: the list shows the configured type with a warehouse-issue status for each period.
+		// The list shows the configured type with a warehouse-issue status for each period.
 		[Fact]
 		public void DocumentList_ShowsConfiguredTypeForEachPeriod()
 		{
@@ -196,7 +196,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// P3: sorting by the Widok menu, ascending and descending, with the menu ticks following.
+		// Sorting by the Widok menu, ascending and descending, with the menu ticks following.
 		[Fact]
 		public void DocumentList_SortsByMenu()
 		{
@@ -215,7 +215,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// P4: each criterion narrows the rows; cancelling removes the filter.
+		// Each criterion narrows the rows; cancelling removes the filter.
 		[Fact]
 		public void Filter_NarrowsRowsByEachCriterion_CancelRemovesIt()
 		{
@@ -306,7 +306,7 @@ namespace Nexo2PSS.Tests
 			}
 		}
 
-		// P5 + P6: Space and Zaznacz/Odznacz wszystkie set the ticks; only ticked, visible documents are
+		// Space and Zaznacz/Odznacz wszystkie set the ticks; only ticked, visible documents are
 		// exported, one 17-field line per document line, the client symbol taken from the document's
 		// contractor; a missing parameter warns and writes nothing.
 		[Fact]

@@ -9,7 +9,7 @@ namespace Nexo2PSS.Tests
 {
 	/// <summary>
 	/// Demo connection (the SQL Server stand-in in stubs/ in front of MariaDB's Nexo_Demo), private
-	/// member access, and a timer that answers the dialogs a job opens.
+	/// member access, and a timer that answers the dialogs a test opens.
 	/// </summary>
 	static class TestSupport
 	{
