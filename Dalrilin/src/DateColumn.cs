@@ -243,12 +243,8 @@ namespace Dalrilin
                     {
                         int cStart = format.IndexOf(colorskey) + colorskey.Length;
                         int cEnd = format.IndexOf("}", cStart);
-                        // Eight hex digits are a full ARGB value: "#FF0000FF" gives opaque blue.
-                        // Six digits carry no alpha byte, so "0000FF" is drawn opaque as well.
-                        string hex = format.Substring(cStart, cEnd - cStart).Trim().Replace("#", "");
-                        Color color = Color.FromArgb(System.Int32.Parse(hex, System.Globalization.NumberStyles.HexNumber));
                         ptext.Dispose();
-                        ptext = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
+                        ptext = new SolidBrush(TextColumn.FormatColor(format.Substring(cStart, cEnd - cStart).Trim().Replace("#", "")));
                     }
                     string stylekey = "Style={";
                     // Color is applied before Style is parsed. If the Style block is missing, the

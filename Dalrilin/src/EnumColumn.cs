@@ -206,11 +206,8 @@ namespace Dalrilin
                     {
                         int iIndFormat = strView.IndexOf(refFormat) + refFormat.Length;
                         int findFormat = strView.IndexOf("}", iIndFormat);
-                        string hex = strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "");
-                        // Six digits (RRGGBB) carry no alpha byte and give an opaque colour.
-                        Color color = Color.FromArgb(int.Parse(hex, NumberStyles.HexNumber));
                         foreBrush.Dispose();
-                        foreBrush = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
+                        foreBrush = new SolidBrush(TextColumn.FormatColor(strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "")));
                     }
 
                     refFormat = "Style={";

@@ -205,10 +205,8 @@ namespace Dalrilin
                     {
                         int iIndFormat = strView.IndexOf(refFormat) + refFormat.Length;
                         int findFormat = strView.IndexOf("}", iIndFormat);
-                        string hex = strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "");
-                        Color color = Color.FromArgb(int.Parse(hex, NumberStyles.HexNumber));
                         foreBrush.Dispose();
-                        foreBrush = new SolidBrush(hex.Length > 6 ? color : Color.FromArgb(255, color));
+                        foreBrush = new SolidBrush(FormatColor(strView.Substring(iIndFormat, findFormat - iIndFormat).Trim().Replace("#", "")));
                     }
 
                     refFormat = "Style={";
@@ -356,6 +354,17 @@ namespace Dalrilin
         /// Needs the grid to be on a form, because it measures with that form's window. The minimum
         /// width never goes below 20 pixels.
         /// </summary>
+        /// <summary>
+        /// The colour of a format's Color={...} block, also for DateColumn and EnumColumn. Eight hex
+        /// digits are a full ARGB value ("FF0000FF" is opaque blue); six (RRGGBB) carry no alpha byte
+        /// and give an opaque colour.
+        /// </summary>
+        internal static Color FormatColor(string hex)
+        {
+            Color color = Color.FromArgb(int.Parse(hex, NumberStyles.HexNumber));
+            return hex.Length > 6 ? color : Color.FromArgb(255, color);
+        }
+
         private void CalcMinWidth(object sender, EventArgs e)
         {
             SizeF textSize;
